@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+using UISketch.Items.BorderedCanvas;
+
+namespace UISketch.Items.Sketch {
+    /// <summary>
+    /// Interaction logic for MultilineText.xaml
+    /// </summary>
+
+    public partial class MultilineText {
+        /// <summary>
+        /// View for the MultilineText item type.
+        /// </summary>
+        public MultilineText() {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+using UISketch.Items.BorderedCanvas;
+
+namespace UISketch.Items.Sketch {
+    /// <summary>
+    /// Interaction logic for RealisticButton.xaml
+    /// </summary>
+
+    public partial class RealisticButton {
+        /// <summary>
+        /// View for a more realistic button look.
+        /// </summary>
+        public RealisticButton() {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+using UISketch.Items.BorderedCanvas;
+
+namespace UISketch.Items.Sketch {
+    /// <summary>
+    /// Interaction logic for TextBox.xaml
+    /// </summary>
+
+    public partial class TextBox {
+        /// <summary>
+        /// View for the TextBox item type.
+        /// </summary>
+        public TextBox() {
+            InitializeComponent();
+        }
+    }
+}

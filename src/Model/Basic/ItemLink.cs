@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using UISketch.Changes;
+using System.ComponentModel;
+using UISketch.Changes.Interface;
+
+namespace UISketch.Model.Basic
+{
+	[Serializable]
+	internal class ItemLink : DependencyChangeable, ISketchItemLink
+	{
+		public ItemLink()
+		{
+		}
+
+		public ItemLink( int page )
+		{
+			this.LinkedPage = page;
+		}
+
+		/// <summary>
+		/// -1 means the item links to no page.
+		/// </summary>
+		private static readonly DependencyProperty s_DpLink = DependencyProperty.Register( "LinkedPage", typeof( int ), typeof( ItemLink ), new PropertyMetadata( -1, LinkChanged ) );
+
+		#region ISketchItemLink implementation
+
+		public int LinkedPage
+		{
+			get
+			{
+				int? value = (int?)this.GetValue( s_DpLink );
+				return value.HasValue ? value.GetValueOrDefault() : -1;
+			}
+			set
+			{
+				// Assigning the current page again records no change, so the constructor with -1
+				// records nothing.
+				if ( this.LinkedPage == value )
+				{
+					return;
+				}
+
+				this.SetValue( s_DpLink, value );
+			}
+		}
+
+		#endregion
+
+		private static void LinkChanged( DependencyObject d, DependencyPropertyChangedEventArgs e )
+		{
+			ItemLink il = d as ItemLink;
+			if ( il != null )
+			{
+				il.AddChange( new DependencyChange( e.OldValue, e.NewValue, e.Property ) );
+				il.OnPropertyChanged( e.Property.Name );
+			}
+		}
+
+		public override IEnumerable<IChangeable> OwnedTargets
+		{
+			get
+			{
+				return new ItemLink[] { this };
+			}
+		}
+
+		#region INotifyPropertyChanged implementation
+
+		[NonSerialized]
+		private PropertyChangedEventHandler handler;
+
+		public event PropertyChangedEventHandler PropertyChanged
+		{
+			add
+			{
+				PropertyChangedEventHandler h = this.handler;
+				PropertyChangedEventHandler newValue;
+				do
+				{
+					newValue = h;
+					PropertyChangedEventHandler newValue2 = (PropertyChangedEventHandler)Delegate.Combine( newValue, value );
+					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>( ref this.handler, newValue2, newValue );
+				}
+				while ( h != newValue );
+			}
+			remove
+			{
+				PropertyChangedEventHandler h = this.handler;
+				PropertyChangedEventHandler newValue;
+				do
+				{
+					newValue = h;
+					PropertyChangedEventHandler newValue2 = (PropertyChangedEventHandler)Delegate.Remove( newValue, value );
+					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>( ref this.handler, newValue2, newValue );
+				}
+				while ( h != newValue );
+			}
+		}
+
+		private void OnPropertyChanged( string propertyName )
+		{
+			PropertyChangedEventHandler h = this.handler;
+			if ( h != null )
+			{
+				h( this, new PropertyChangedEventArgs( propertyName ) );
+			}
+		}
+
+		#endregion
+
+		/// <summary>
+		/// Only the page number is copied.
+		/// </summary>
+		public ISketchItemLink Clone()
+		{
+			return new ItemLink( this.LinkedPage );
+		}
+	}
+}
