@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Xml.Serialization;
 using UISketch.Items;
-using UISketch.Settings;
 
 namespace UISketch.ItemManipulation
 {

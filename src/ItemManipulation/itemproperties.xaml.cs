@@ -9,11 +9,11 @@ using System.Windows.Threading;
 using System.Windows.Ink;
 using System.ComponentModel;
 
-using UISketch.Tools;
 
 using UISketch.Model;
 using UISketch.Model.Basic;
 using UISketch.Items;
+using IItemProperties = UISketch.Items.IItemProperties;
 
 namespace UISketch.ItemManipulation
 {

@@ -5,7 +5,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using UISketch.Items.BorderedCanvas;
 using UISketch.Model;
 
 namespace UISketch.Items {

@@ -68,7 +68,7 @@ namespace UISketch.Changes.Interface
     /// <summary>
     /// A set of changes that can be added to.
     /// </summary>
-    internal interface IMutableChangeSet : IChangeSet, IChange
+    internal interface IMutableChangeSet : IChange
     {
         /// <summary>
         /// Adds a change to the set.

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using UISketch.Items;
-using UISketch.ItemManipulation.ItemPalette;
+using static UISketch.ItemManipulation.ItemPalette;
 using UISketch.Model;
 
 namespace UISketch.Controls.ItemFinder

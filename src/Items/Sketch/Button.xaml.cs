@@ -1,4 +1,3 @@
-using UISketch.UserInterface;
 
 
 namespace UISketch.Items.Sketch

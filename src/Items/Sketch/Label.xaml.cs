@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using UISketch.Items.BorderedCanvas;
 using UISketch.Model;
 using UISketch.Model.Changes;
 

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using UISketch.Items.BorderedCanvas;
 
 namespace UISketch.Items.Sketch {
     /// <summary>

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using UISketch.Items.BorderedCanvas;
 
 namespace UISketch.Items.Sketch {
     /// <summary>

@@ -17,7 +17,7 @@ namespace UISketch.Model.Basic {
     /// m_Items and their positions in m_ItemPosition, which must stay the same length and share
     /// indexes.
     /// </summary>
-    internal class SketchItem: DependencyChangeable, IInternalSketchItem {
+    internal class SketchItem: DependencyChangeable, IInternalSketchItem, IInternalSketchItemContainer {
         private readonly int m_Identifier;
         private readonly List<ISketchItem> m_Items = new List<ISketchItem>();
         private readonly List<Point> m_ItemPosition = new List<Point>();

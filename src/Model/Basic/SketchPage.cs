@@ -16,7 +16,9 @@ namespace UISketch.Model.Basic
     /// </summary>
     class SketchPage :
         DependencyChangeable,
-        ISketchPage
+        ISketchPage,
+        IChangeOracle,
+        IInternalSketchItemContainer
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
