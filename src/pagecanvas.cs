@@ -106,6 +106,7 @@ namespace UISketch {
             set {
                 m_ItemFactory = value;
                 m_ItemFinder.ItemFactory = value;
+                OnPropertyChanged("Factory");
             }
         }
 
@@ -1664,6 +1665,22 @@ namespace UISketch {
             }
         }
 
+        /// <summary>
+        /// Triggered when something is dropped on the item canvas: a palette item is added to the page
+        /// </summary>
+        private void DropFromPalette(object sender, DragEventArgs e) {
+            // The palette stores its item under the name of the item's type
+            foreach (string format in e.Data.GetFormats()) {
+                IItemRepresentation paletteRep = e.Data.GetData(format) as IItemRepresentation;
+
+                if (paletteRep != null) {
+                    AddFromPalette(e, paletteRep);
+                    e.Handled = true;
+                    return;
+                }
+            }
+        }
+
         #endregion
         #region Editing text
 
@@ -2232,6 +2249,8 @@ namespace UISketch {
         private void FoundItem(object sender, ItemFoundEventArgs e) {
             ISketchPage currentPage = CurrentPage;
 
+            CommitSelectionChange();
+
             IChange insertionChange = currentPage.BeginChange();
 
             try {
@@ -2269,8 +2288,10 @@ namespace UISketch {
                 // Reparent the item if necessary
                 ReparentSelectedItems(editorPos, new Point(0, 0));
             } finally {
-                // The insertion change is ended but not added to the change manager here.
                 currentPage.EndChange(insertionChange);
+                currentPage.ChangeManager.AddChange(insertionChange, "Create");
+
+                StartSelectionChanges();
             }
         }
 

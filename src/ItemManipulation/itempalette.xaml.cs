@@ -94,6 +94,8 @@ namespace UISketch.ItemManipulation
                 // IItemRepresentation.
                 IItemRepresentation rep = (IItemRepresentation)Factory.PanelForItem(m_DragItem.RepresentedItem);
                 m_DragRepresentation = rep;
+                m_DragRepCanvas.Children.Add(m_DragRepresentation.Representation);
+                m_DragRepresentation.Representation.PreviewDragOver += DragRepMouseMove;
                 PositionDragRepresentation(Mouse.GetPosition(m_DragRepCanvas));
                 m_Dragging = true;
                 m_DragRepresentation.Representation.CaptureMouse();
@@ -108,6 +110,7 @@ namespace UISketch.ItemManipulation
                 finally
                 {
                     m_DragRepresentation.Representation.PreviewDragOver -= DragRepMouseMove;
+                    m_DragRepCanvas.Children.Remove(m_DragRepresentation.Representation);
                     m_DragRepresentation = null;
                     m_Dragging = false;
                     m_WillDrag = false;
