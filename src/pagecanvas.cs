@@ -266,8 +266,9 @@ namespace UISketch {
 
             // Reassigning the same page does not raise events or rebuild the canvas.
             if (!object.ReferenceEquals(e.OldValue, e.NewValue)) {
-                // Clearing the selection first commits its pending change against the outgoing
-                // page.
+                // The pending selection change is committed against the outgoing page before the
+                // selection is cleared.
+                pc.CommitSelectionChange((ISketchPage)e.OldValue);
                 pc.SelectedItems = null;
                 pc.UpdateToPage((ISketchPage)e.NewValue, true);
 
@@ -1505,9 +1506,14 @@ namespace UISketch {
         /// Commits any changes caused by changing the selection
         /// </summary>
         public void CommitSelectionChange() {
-            // Commit any change to the selection that might have happened
-            ISketchPage currentPage = CurrentPage;
+            CommitSelectionChange(CurrentPage);
+        }
 
+        /// <summary>
+        /// Commits any changes caused by changing the selection against the page they were made on
+        /// </summary>
+        private void CommitSelectionChange(ISketchPage currentPage) {
+            // Commit any change to the selection that might have happened
             if (m_SelectionChange == null) {
                 return;
             }
