@@ -50,8 +50,8 @@ namespace UISketch.Util
                 foreach (var item in items)
                 {
                     // Each item is copied into the new page, so later changes on the clipboard
-                    // page do not touch the caller's items.
-                    item.CopyToContainer(newPage);
+                    // page do not touch the caller's items. The copy keeps the item's position.
+                    ModelHelper.SetPosition(item.CopyToContainer(newPage), ModelHelper.Position(item));
 
                     // Determine size of the drawing by finding the maximum width and height ever seen.
                     if (item.Width > previewSize.Width)

@@ -100,6 +100,8 @@ namespace UISketch.Model.Basic {
             dup.ExtendedProperties.State = ExtendedProperties.State == null ? null : ExtendedProperties.State.Clone();
             dup.ExtendedProperties.ImageProperties = ExtendedProperties.ImageProperties == null ? null : ExtendedProperties.ImageProperties.Clone();
             dup.ExtendedProperties.Link = ExtendedProperties.Link == null ? null : ExtendedProperties.Link.Clone();
+            dup.ExtendedProperties.TextStyle = ExtendedProperties.TextStyle == null ? null : ExtendedProperties.TextStyle.Clone();
+            dup.ExtendedProperties.ExtraText = ExtendedProperties.ExtraText == null ? null : ExtendedProperties.ExtraText.Clone();
 
             if(Items != null) {
                 // Children are copied in index order so each copy keeps the position stored at the

@@ -434,9 +434,7 @@ namespace UISketch.Model.Serializer
                 }
 
                 int identifier = int.Parse(pageElement.Attributes["Identifier"].InnerText, CultureInfo.InvariantCulture);
-                // Looks up the stored identifier, not the mapped one; the Parent lookup below uses
-                // pageMap instead.
-                ISketchPage page = document.PageWithId(identifier);
+                ISketchPage page = document.PageWithId(pageMap[identifier]);
 
                 if (pageElement.Attributes["Parent"] != null)
                 {
@@ -590,9 +588,10 @@ namespace UISketch.Model.Serializer
 
         private ISketchItemLink ReadLink(XmlElement link, Dictionary<int, int> pageMap)
         {
-            // Keeps the stored page identifier as it is; pageMap is taken but not applied here.
+            // A link to a page that the file no longer holds keeps its stored identifier.
             int pageIdentifier = int.Parse(link.Attributes["Page"].InnerText, CultureInfo.InvariantCulture);
-            return new ItemLink(pageIdentifier);
+            int loadedIdentifier;
+            return new ItemLink(pageMap.TryGetValue(pageIdentifier, out loadedIdentifier) ? loadedIdentifier : pageIdentifier);
         }
 
         private ISketchItemColor ReadColor(XmlElement color)
