@@ -156,13 +156,20 @@ namespace UISketch.ItemManipulation
             if (p == null)
                 return;
             // On null the editors keep their last colours; they are loaded only when a new props
-            // object arrives.
+            // object arrives. The colours they report while loading are not edits of the item.
             if (p.Props != null)
             {
+                p.m_LoadingEditors = true;
                 p.m_ForeColorEditor.Color = p.Props.ForegroundColor;
                 p.m_BackColorEditor.Color = p.Props.BackgroundColor;
+                p.m_LoadingEditors = false;
             }
         }
+
+        /// <summary>
+        /// True while the colour editors are loaded from new properties
+        /// </summary>
+        private bool m_LoadingEditors;
 
         public PropertiesOrientation Orientation
         {
@@ -189,6 +196,7 @@ namespace UISketch.ItemManipulation
 
         private void ForegroundChanged(object sender, EventArgs e)
         {
+            if (m_LoadingEditors) return;
             Color c = m_ForeColorEditor.Color;
             ISketchItemColor newColor = new ItemColor();
             // Maps 0–255 channels onto 0–1, e.g. a red byte of 128 becomes about 0.502. Each edit
@@ -205,6 +213,7 @@ namespace UISketch.ItemManipulation
         }
         private void BackgroundChanged(object sender, EventArgs e)
         {
+            if (m_LoadingEditors) return;
             Color c = m_BackColorEditor.Color;
             ISketchItemColor newColor = new ItemColor();
             newColor.Red = c.R / 255.0f;
