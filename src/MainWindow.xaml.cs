@@ -208,7 +208,7 @@ namespace UISketch
 
         private void Copy(object sender, ExecutedRoutedEventArgs e)
         {
-            new ClipboardHelper().ClipItem(m_Canvas.SelectedItems, m_Canvas.Factory);
+            new ClipboardHelper().ClipItem(ContainerHelper.TopLevelItems(m_Canvas.SelectedItems), m_Canvas.Factory);
         }
 
         /// <summary>

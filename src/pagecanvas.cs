@@ -2051,10 +2051,10 @@ namespace UISketch {
             IItemRepresentation itemRep = null;
             FrameworkElement clickedObject = e.OriginalSource as FrameworkElement;
 
-            // Uses the logical parent, unlike the left-click walk, which uses the visual tree.
+            // Walks the visual tree, as the left-click walk does, so templates and data templates are crossed.
             while (clickedObject != null && clickedObject != this && itemRep == null) {
                 itemRep = clickedObject as IItemRepresentation;
-                clickedObject = clickedObject.Parent as FrameworkElement;
+                clickedObject = VisualTreeHelper.GetParent(clickedObject) as FrameworkElement;
             }
 
             // Display the context menu item

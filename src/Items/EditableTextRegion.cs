@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 
 namespace UISketch.Items
 {
@@ -11,6 +12,12 @@ namespace UISketch.Items
     public class EditableTextRegion : Panel, INotifyPropertyChanged
     {
         private PropertyChangedEventHandler m_PropertyChanged;
+
+        public EditableTextRegion()
+        {
+            // A transparent background makes the whole region hit-testable, even when its text is empty.
+            Background = Brushes.Transparent;
+        }
 
         public static readonly DependencyProperty TextHorizontalAlignmentProperty =
             DependencyProperty.Register("TextHorizontalAlignment", typeof(HorizontalAlignment), typeof(EditableTextRegion),

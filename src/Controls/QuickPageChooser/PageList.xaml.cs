@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Threading;
 using UISketch.Model;
 
 namespace UISketch.Controls.QuickPageChooser
@@ -84,6 +85,14 @@ namespace UISketch.Controls.QuickPageChooser
             // Rows with no page let the click pass through unhandled.
             e.Handled = true;
             CurrentPage = page;
+        }
+
+        /// <summary>
+        /// The type-down box takes the keyboard when the list is shown, so typing narrows the list at once.
+        /// </summary>
+        private void FocusTypeDownText(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (IsVisible) { Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() => m_TypeDownText.Focus())); }
         }
 
         /// <summary>
