@@ -1732,9 +1732,11 @@ namespace UISketch {
                         m_EditItem.RepresentedItem.Text = m_EditTextBox.Text;
                     }
 
-                    // Deal with the change record
+                    // Deal with the change record (only if an edit occurred)
                     currentPage.EndChange(editChange);
-                    currentPage.ChangeManager.AddChange(editChange, "Edit Text");
+                    if (!editChange.Empty) {
+                        currentPage.ChangeManager.AddChange(editChange, "Edit Text");
+                    }
 
                     // Start the selection change again
                     StartSelectionChanges();
@@ -2288,11 +2290,14 @@ namespace UISketch {
                 // Update the display
                 UpdateToPage(currentPage, false);
 
-                // Select the new item
-                SelectedItems = new[] { newItem };
-
                 // Reparent the item if necessary
-                ReparentSelectedItems(editorPos, new Point(0, 0));
+                ContainedItemRegion container = ContainerItemAtPoint(editorPos, m_ItemCanvas, false);
+                if (container != null) {
+                    ReparentItem(newItem, container.Item.RepresentedItem, container, new Point(0, 0));
+                }
+
+                // Select the new item last, so the selection change takes in none of the placement
+                SelectedItems = new[] { newItem };
             } finally {
                 currentPage.EndChange(insertionChange);
                 currentPage.ChangeManager.AddChange(insertionChange, "Create");

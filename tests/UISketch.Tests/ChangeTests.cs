@@ -1,8 +1,11 @@
 using System;
 using System.Linq;
+using System.Windows;
+using UISketch.Changes;
 using UISketch.Changes.Interface;
 using UISketch.Model;
 using UISketch.Model.Basic;
+using UISketch.Model.Changes;
 using Xunit;
 
 namespace UISketch.Tests
@@ -68,6 +71,22 @@ namespace UISketch.Tests
             Assert.Equal(-1, m_First.Count);
             Assert.Equal(0, m_Second.Count);
             Assert.Equal(ChangeStatus.Undone, m_History.StatusForChange(firstId));
+        }
+
+        [Fact]
+        public void AnItemsCreationGoesWholeWithTheItemAndItsMoveIsFoundForIt()
+        {
+            ISketchPage page = new SketchDocument().AddPage();
+            IChange create = page.BeginChange();
+            ISketchItem item = page.AddItem("Button", new Point(0, 0));
+            page.EndChange(create);
+
+            // Undoing the creation for the item alone takes all of it, the adding included
+            Assert.Same(create, ((ISplittableChange)create).Split(new IChangeable[] { item }, null).Single());
+
+            page.ChangeManager.AddChange(create, "Create");
+            page.ChangeManager.AddChange(new ItemPositionChange(item.ChangeIdentifier, new Point(0, 0), new Point(5, 5)), "Move");
+            Assert.Equal(page.ChangeManager.ActiveChanges.Last(), page.ChangeManager.MostRecentChangeForTarget(item.ChangeIdentifier));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using UISketch.Model;
 using UISketch.Changes;
@@ -11,7 +12,7 @@ namespace UISketch.Model.Changes
     /// different instance of the model.
     /// </summary>
     sealed class AddItemToContainerChange :
-        IChange
+        ISplittableChange
     {
         readonly Point m_Position;
         readonly Guid m_ContainerGuid;
@@ -110,6 +111,19 @@ namespace UISketch.Model.Changes
             if (item == null)
                 return;
             container.RemoveItem(item);
+        }
+
+        /// <summary>
+        /// The creation goes with the item it adds, so undoing it for that item removes the item.
+        /// </summary>
+        public IChange[] Split(ICollection<Guid> targets, IChangeEquivalenceMap remap)
+        {
+            Guid item = m_NewItemGuid;
+            if (remap != null)
+                item = remap.EquivalentGuid(item);
+            if (!targets.Contains(item))
+                return null;
+            return new IChange[] { this };
         }
 
         #endregion

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using UISketch.Changes.Interface;
 
@@ -6,7 +7,7 @@ namespace UISketch.Model.Changes {
 	/// <summary>
 	/// Represents a change to the position of an item
 	/// </summary>
-	internal sealed class ItemPositionChange : IMergeableChange {
+	internal sealed class ItemPositionChange : IMergeableChange, ISplittableChange {
 		private readonly Guid m_Item;
 		private readonly Point m_OldPosition;
 		private readonly Point m_NewPosition;
@@ -59,6 +60,8 @@ namespace UISketch.Model.Changes {
 		public bool CanApplyTo(IChangeable target, IChangeOracle oracle) {
 			ISketchItemContainer container = target as ISketchItemContainer;
 			if (container == null) return false;
+			// A move is a change of the item it moves, as well as of its container
+			if (oracle.Equivalent(container.ChangeIdentifier, m_Item)) return true;
 			foreach (ISketchItem item in container.Items) {
 				if (oracle.Equivalent(item.ChangeIdentifier, m_Item)) return true;
 			}
@@ -99,6 +102,20 @@ namespace UISketch.Model.Changes {
 			// We are the more likely target of the merge, so use our old position
 			// and the target's new one as parameters
 			return new ItemPositionChange(m_Item, m_OldPosition, target.m_NewPosition);
+		}
+
+		#endregion
+
+		#region ISplittableChange Members
+
+		/// <summary>
+		/// A position change goes with the item it moves
+		/// </summary>
+		public IChange[] Split(ICollection<Guid> targets, IChangeEquivalenceMap remap) {
+			Guid item = m_Item;
+			if (remap != null) item = remap.EquivalentGuid(item);
+			if (!targets.Contains(item)) return null;
+			return new IChange[] { this };
 		}
 
 		#endregion
