@@ -100,7 +100,8 @@ namespace UISketch.Model.Changes
         }
 
         /// <summary>
-        /// Does nothing if the created item can no longer be found.
+        /// Does nothing if the created item can no longer be found. The item is removed from the
+        /// container that holds it now, which differs from the target once it has been moved.
         /// </summary>
         public void Reverse(IChangeable target, IChangeOracle oracle)
         {
@@ -110,7 +111,7 @@ namespace UISketch.Model.Changes
             var item = oracle.FindTarget(m_NewItemGuid) as ISketchItem;
             if (item == null)
                 return;
-            container.RemoveItem(item);
+            item.Container.RemoveItem(item);
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace UISketch.Model.Changes {
 	/// Moves an item between containers, giving it a new identifier through an IdentifierChange so
 	/// each container keeps its own identity for the item.
 	/// </summary>
-	internal sealed class MoveItemChange : ISplittableChange {
+	internal sealed class MoveItemChange : ISplittableChange, IRemappingChange {
 		#region Private Data
 		private readonly Guid m_SourceContainer;
 		private readonly Guid m_TargetContainer;
