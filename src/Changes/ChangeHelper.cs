@@ -22,6 +22,8 @@ namespace UISketch.Changes
             {
                 if (oracle.Equivalent(current.ChangeIdentifier, target))
                     return true;
+                var item = current as UISketch.Model.ISketchItem;
+                current = item == null ? null : item.Container;
             }
             return false;
         }

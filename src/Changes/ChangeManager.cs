@@ -192,7 +192,10 @@ namespace UISketch.Changes
 			#endregion
 
 			#region Resolved Tree
-			public ChangeId ParentId { get; set; }
+			/// <summary>
+			/// Empty until the node is linked below another one.
+			/// </summary>
+			public ChangeId ParentId { get; set; } = ChangeId.Empty;
 
 			public List<ChangeId> ChildIds
 			{
@@ -512,16 +515,21 @@ namespace UISketch.Changes
 				m_UndoneChanges.RemoveAt(m_UndoneChanges.Count - 1);
 				// In partial mode the change is put back right after its parent, which keeps the
 				// active list ordered by tree. The loop inserts after each match and keeps
-				// scanning.
+				// scanning; a change whose parent is not active goes to the end.
 				if (m_PartialUndo)
 				{
 					int idx;
+					int count = m_ActiveChanges.Count;
 					for (idx = 0; idx < m_ActiveChanges.Count; idx++)
 					{
 						if (object.Equals(chg.ParentId, m_ActiveChanges[idx]))
 						{
 							m_ActiveChanges.Insert(idx + 1, id);
 						}
+					}
+					if (m_ActiveChanges.Count == count)
+					{
+						m_ActiveChanges.Add(id);
 					}
 				}
 				else
@@ -795,13 +803,13 @@ namespace UISketch.Changes
 				int find;
 				Change chg;
 				Change borrow;
-				// free ends as the index of the first broken link, or as the last index if no link
-				// is broken. With three actives and no break, free is 2, so only the last entry is
-				// copied.
+				// free ends as the index of the first broken link (the orphan's own index when the
+				// link breaks after an orphan), or as the last index if no link is broken. With three
+				// actives and no break, free is 2, so only the last entry is copied.
 				for(find = 1; find < m_ActiveChanges.Count; find++)
 				{
 					chg = m_Changes[m_ActiveChanges[find]];
-					free = find;
+					free = m_OrphanedChanges.Contains(m_ActiveChanges[find - 1]) ? find - 1 : find;
 					if (!object.Equals(chg.ParentId, m_ActiveChanges[find - 1]) || m_OrphanedChanges.Contains(m_ActiveChanges[find - 1]))
 					{
 						break;
@@ -831,6 +839,10 @@ namespace UISketch.Changes
 					{
 						borrow.ParentId = prev1.Identifier;
 						prev1.ChildIds.Add(borrow.Identifier);
+					}
+					else
+					{
+						m_RootChanges.Add(borrow.Identifier);
 					}
 					actives.Add(borrow.Identifier);
 					prev1 = borrow;

@@ -73,16 +73,17 @@ namespace UISketch.Changes
 			m_OldStartingIndex = eventArgs.OldStartingIndex;
 			m_Action = eventArgs.Action;
 
+			// A Reset event, such as the one from Clear, carries no items: its lists stay empty.
+			m_NewItems = new List<object>();
 			if (eventArgs.NewItems != null)
 			{
-				m_NewItems = new List<object>();
 				foreach (object dependencyObject in eventArgs.NewItems)
 					m_NewItems.Add(dependencyObject);
 			}
 
+			m_OldItems = new List<object>();
 			if (eventArgs.OldItems != null)
 			{
-				m_OldItems = new List<object>();
 				foreach (object dependencyObject in eventArgs.OldItems)
 					m_OldItems.Add(dependencyObject);
 			}
@@ -101,8 +102,8 @@ namespace UISketch.Changes
 			if (path == null)
 				throw new ArgumentNullException("path");
 			m_Path = path;
-			// The old items are empty, so reversing a change built here leaves the collection
-			// empty and does not restore its earlier contents.
+			// The old items are taken from the collection when the change is performed, so that
+			// reversing it restores the earlier contents.
 			m_OldItems = new List<object>();
 			m_NewStartingIndex = 0;
 			m_OldStartingIndex = 0;
@@ -201,17 +202,14 @@ namespace UISketch.Changes
 					}
 					break;
 				case NotifyCollectionChangedAction.Move:
-					// The items are moved one at a time. When the destination is after the source,
-					// removing an item shifts the destination down by one, and the decrement makes
-					// up for that.
+					// The items are moved one at a time. The new starting index is where the item
+					// ends, after its removal, as ObservableCollection.Move reports it.
 					int oldindex = m_OldStartingIndex;
 					int newindex = m_NewStartingIndex;
 					for (int i = 0; i < m_OldItems.Count; ++i)
 					{
 						Object temporary = collection[oldindex];
 						collection.RemoveAt(oldindex);
-						if (newindex >= oldindex)
-							--newindex;
 						collection.Insert(newindex, temporary);
 						if (oldindex >= newindex)
 							++oldindex;
@@ -221,10 +219,10 @@ namespace UISketch.Changes
 					break;
 				case NotifyCollectionChangedAction.Remove:
 					int index2 = m_OldStartingIndex;
-					// Removing at index2 + i steps over one position after each removal, because
-					// the later items have already shifted down.
+					// Each removal shifts the later items down, so every item is removed at the
+					// starting index.
 					for (int i = 0; i < m_OldItems.Count; ++i)
-						collection.RemoveAt(index2 + i);
+						collection.RemoveAt(index2);
 					break;
 				case NotifyCollectionChangedAction.Replace:
 					int index3 = m_OldStartingIndex;
@@ -235,8 +233,11 @@ namespace UISketch.Changes
 					}
 					break;
 				case NotifyCollectionChangedAction.Reset:
-					// Reset replaces the whole contents with the recorded new items, whatever the
-					// collection held before.
+					// Reset replaces the whole contents with the recorded new items, and keeps what
+					// the collection held before for Reverse.
+					m_OldItems.Clear();
+					foreach (Object o in collection)
+						m_OldItems.Add(o);
 					collection.Clear();
 					foreach (Object o in m_NewItems)
 						collection.Add(o);
@@ -273,8 +274,6 @@ namespace UISketch.Changes
 					{
 						Object temporary = collection[oldindex];
 						collection.RemoveAt(oldindex);
-						if (newindex >= oldindex)
-							--newindex;
 						collection.Insert(newindex, temporary);
 						if (oldindex >= newindex)
 							++oldindex;
@@ -284,10 +283,10 @@ namespace UISketch.Changes
 					break;
 				case NotifyCollectionChangedAction.Add:
 					int index2 = m_NewStartingIndex;
-					// Undoing an Add removes at stepping indices, the same pattern Perform uses
+					// Undoing an Add removes at the starting index, the same pattern Perform uses
 					// for Remove.
 					for (int i = 0; i < m_NewItems.Count; ++i)
-						collection.RemoveAt(index2 + i);
+						collection.RemoveAt(index2);
 					break;
 				case NotifyCollectionChangedAction.Replace:
 					int index3 = m_OldStartingIndex;

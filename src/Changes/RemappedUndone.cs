@@ -76,11 +76,8 @@ namespace UISketch.Changes
 		/// </summary>
 		public bool CanApplyTo(IChangeable target, IChangeOracle oracle)
 		{
-			Guid originalGuid = oracle.EquivalentGuid(target.ChangeIdentifier);
-			// The change applies only to targets whose identifiers the map leaves unchanged.
-			if (m_Map.EquivalentGuid(originalGuid) != originalGuid)
-				return false;
-			return m_OriginalChange.CanApplyTo(target, oracle);
+			// The original change names its targets before the map, as RemappedChange does.
+			return m_OriginalChange.CanApplyTo(target, new RemapOracle(oracle, m_Map));
 		}
 
 		/// <summary>

@@ -134,9 +134,9 @@ namespace UISketch.Changes
 					return new ReversedChange[] { this };
 				return null;
 			}
-			// The inner change works in the opposite direction, so the split remap is reversed
-			// before it is passed down.
-			IChange[] changes = split.Split(targets, remap != null ? remap.ReverseMap : null);
+			// Reversing a change does not change its targets, so the split remap is passed down as
+			// it is, as for a change that cannot be split.
+			IChange[] changes = split.Split(targets, remap);
 			if (changes == null)
 				return null;
 			IChange[] reversed = new IChange[changes.Length];

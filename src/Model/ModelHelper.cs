@@ -15,17 +15,16 @@ namespace UISketch.Model {
 		/// <param name="source">The source item</param>
 		/// <returns>The point after transform</returns>
 		public static Point ConvertPoint(this ISketchItem target, Point oldPoint, ISketchItem source) {
-			// The same offset, the target's own position, is added once per ancestor of the source
-			// and removed once per ancestor of the target; with source depth 2, target depth 1 and
-			// target at (5,5), (1,1) becomes (6,6).
-			Point offsetFromSource = target.Position();
+			// The position of the source and of each of its ancestors is added, and that of the
+			// target and each of its ancestors removed; with the source at (2,2) in a window at
+			// (10,10) and the target at (5,5) on the page, (1,1) becomes (8,8).
 			Point result = oldPoint;
 
 			ISketchItem current = source;
 			while (current != null) {
 				// Increment for each parent up from the source object
-				result.X += offsetFromSource.X;
-				result.Y += offsetFromSource.Y;
+				result.X += current.Position().X;
+				result.Y += current.Position().Y;
 				current = current.Container as ISketchItem;
 			}
 
@@ -39,8 +38,8 @@ namespace UISketch.Model {
 			while (s.Count > 0) {
 				current = s.Pop();
 				// Decrement for each parent down from the target object
-				result.X -= offsetFromSource.X;
-				result.Y -= offsetFromSource.Y;
+				result.X -= current.Position().X;
+				result.Y -= current.Position().Y;
 			}
 
 			return result;

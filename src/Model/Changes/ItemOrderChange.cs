@@ -68,9 +68,9 @@ namespace UISketch.Model.Changes
             var item = oracle.FindTarget(m_ItemIdentifier) as ISketchItem;
             if (item == null)
                 return;
-            // Perform and Reverse feed the stored values back into SetOrderForItem, which reads a
-            // value as an insertion point before removal and lowers it by one when moving the item
-            // later.
+            // SetOrderForItem reads a value as an insertion point before removal and lowers it by
+            // one when moving the item later. The new order is such a point; the old order is the
+            // item's index, so Reverse moving the item later passes the point after it.
             container.SetOrderForItem(item, m_NewOrder);
         }
 
@@ -82,7 +82,7 @@ namespace UISketch.Model.Changes
             var item = oracle.FindTarget(m_ItemIdentifier) as ISketchItem;
             if (item == null)
                 return;
-            container.SetOrderForItem(item, m_OldOrder);
+            container.SetOrderForItem(item, m_NewOrder < m_OldOrder ? m_OldOrder + 1 : m_OldOrder);
         }
 
         #endregion
