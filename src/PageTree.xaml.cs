@@ -205,7 +205,7 @@ namespace UISketch
 				}
 				else
 				{
-					m_Parent.UpdateForPage(m_Parent.m_ThisPage.Page);
+					m_Parent.UpdateForPage(m_Parent.m_ThisPage.Page, m_Parent.m_Parent);
 				}
 			}
 		}

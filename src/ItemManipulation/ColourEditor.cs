@@ -37,7 +37,7 @@ namespace UISketch.ItemManipulation
 				self.OnPropertyChanged("Hue");
 				// Hue is stored in the range 0 to 1 and scaled to degrees here; for example, a Hue
 				// of 0.5 becomes 180.
-				self.Color = ColorSlider.ColorFromHSV((float)self.Hue * 360, (float)self.Saturation, (float)self.Value, (float)self.Alpha);
+				if (!self.m_SplittingColor) self.Color = ColorSlider.ColorFromHSV((float)self.Hue * 360, (float)self.Saturation, (float)self.Value, (float)self.Alpha);
 				self.m_HueSlider.Value = (float)self.Hue;
 				// A hue change alters the gradients drawn behind the saturation, alpha and value
 				// sliders, so all three are rebuilt.
@@ -76,7 +76,7 @@ namespace UISketch.ItemManipulation
 			try
 			{
 				self.OnPropertyChanged("Saturation");
-				self.Color = ColorSlider.ColorFromHSV((float)self.Hue * 360, (float)self.Saturation, (float)self.Value, (float)self.Alpha);
+				if (!self.m_SplittingColor) self.Color = ColorSlider.ColorFromHSV((float)self.Hue * 360, (float)self.Saturation, (float)self.Value, (float)self.Alpha);
 				self.m_SaturationSlider.Value = (float)self.Saturation;
 				// The hue slider's background only depends on saturation and value, so it is
 				// rebuilt here and in OnValueChanged but not in OnHueChanged.
@@ -119,7 +119,7 @@ namespace UISketch.ItemManipulation
 			self.m_UpdatingHsv = true;
 			try
 			{
-				self.Color = ColorSlider.ColorFromHSV((float)self.Hue * 360, (float)self.Saturation, (float)self.Value, (float)self.Alpha);
+				if (!self.m_SplittingColor) self.Color = ColorSlider.ColorFromHSV((float)self.Hue * 360, (float)self.Saturation, (float)self.Value, (float)self.Alpha);
 				self.m_ValueSlider.Value = (float)self.Value;
 				self.m_SaturationSlider.BackgroundBrush = self.m_SaturationSlider.SaturationBrush((float)self.Hue * 360, (float)self.Value);
 				self.m_AlphaSlider.BackgroundBrush = self.m_AlphaSlider.AlphaBrush((float)self.Hue * 360, (float)self.Saturation, (float)self.Value);
@@ -158,7 +158,7 @@ namespace UISketch.ItemManipulation
 				self.OnPropertyChanged("Alpha");
 				// Alpha does not affect any slider background, so only the colour and the alpha
 				// slider's position are updated.
-				self.Color = ColorSlider.ColorFromHSV((float)self.Hue * 360, (float)self.Saturation, (float)self.Value, (float)self.Alpha);
+				if (!self.m_SplittingColor) self.Color = ColorSlider.ColorFromHSV((float)self.Hue * 360, (float)self.Saturation, (float)self.Value, (float)self.Alpha);
 				self.m_AlphaSlider.Value = (float)self.Alpha;
 			}
 			finally
@@ -194,11 +194,11 @@ namespace UISketch.ItemManipulation
 			self.m_ColourSample.Fill = new SolidColorBrush ((Color) e.NewValue);
 			self.OnColorChanged(EventArgs.Empty);
 
-			// When the colour comes from outside, it is split back into its components; each
-			// setter below then rebuilds the colour under the flag, so this handler runs again
-			// without recursing further.
+			// When the colour comes from outside, it is split back into its components; while it
+			// is split the component handlers move the sliders but keep this colour as it is.
 			if (!self.m_UpdatingHsv)
 			{
+				self.m_SplittingColor = true;
 				var hsv = ColorSlider.HSVFromColor((Color)e.NewValue);
 				// The conversion returns hue in degrees, so it is divided by 360; for example, 90
 				// degrees is stored as 0.25.
@@ -208,6 +208,7 @@ namespace UISketch.ItemManipulation
 				// Alpha is a byte from 0 to 255 scaled to 0 to 1; for example, 128 becomes about
 				// 0.502.
 				self.Alpha = ((Color)e.NewValue).A / 255.0f;
+				self.m_SplittingColor = false;
 			}
 		}
 
@@ -216,6 +217,7 @@ namespace UISketch.ItemManipulation
 		#region ColorChanged
 
 		private bool m_UpdatingHsv;
+		private bool m_SplittingColor;
 
 		public event EventHandler ColorChanged;
 		public void OnColorChanged(EventArgs e)

@@ -4,9 +4,10 @@ namespace UISketch.ItemManipulation
     {
 	    public HorizontalAlignmentChooser()
 	    {
-		    // Value has no default-change callback, so no radio button is checked until Value is
-		    // first set to something other than Left.
+		    // Value has no default-change callback, so the button of the default, Left, is checked
+		    // here.
 		    InitializeComponent();
+		    m_AlignLeft.IsChecked = true;
 	    }
     }
 }

@@ -21,7 +21,7 @@ namespace UISketch.Items {
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
       if (parameter is string)
-        parameter = double.Parse((string)parameter);
+        parameter = double.Parse((string)parameter, CultureInfo.InvariantCulture);
       double sectionSize = parameter is double ? (double)parameter : parameter is float ? (float)parameter : parameter is int ? (int)parameter : 0;
       double size = value is double ? (double)value : value is float ? (float)value : value is int ? (int)value : 0;
       // One extra segment covers the remainder: size 250 with section 100 gives 3. With a section
@@ -33,6 +33,8 @@ namespace UISketch.Items {
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
       IEnumerable<object> elements = value as IEnumerable<object>;
+      if (parameter is string)
+        parameter = double.Parse((string)parameter, CultureInfo.InvariantCulture);
       double sectionSize = parameter is double ? (double)parameter : parameter is float ? (float)parameter : parameter is int ? (int)parameter : 0;
       
       if (elements == null)

@@ -264,9 +264,9 @@ namespace UISketch.Items
 				if (m_ItemProperties != null)
 				{
 					// With an existing colour object, channels are copied in place so the
-					// subscription made through FgCol survives. A null value is only written when
-					// the item has no colour yet.
-					if (m_ItemProperties.Foreground == null)
+					// subscription made through FgCol survives. A null value resets the item to
+					// the default colour.
+					if (m_ItemProperties.Foreground == null || value == null)
 					{
 						m_ItemProperties.Foreground = value;
 					}
@@ -297,7 +297,7 @@ namespace UISketch.Items
 
 				if (m_ItemProperties != null)
 				{
-					if (m_ItemProperties.Background == null)
+					if (m_ItemProperties.Background == null || value == null)
 					{
 						m_ItemProperties.Background = value;
 					}

@@ -101,9 +101,7 @@ namespace UISketch.Items {
             value.Background = new ItemColor() { Alpha = 0, Red = 1, Green = 1, Blue = 1 };
         }
         this.m_Properties.DefaultProperties = value; 
-        // The notified name is "DefaultProperties", not the property name, so bindings to
-        // DefaultItemProperties get no update from this.
-        OnPropertyChanged("DefaultProperties");
+        OnPropertyChanged("DefaultItemProperties");
       }
     }
 

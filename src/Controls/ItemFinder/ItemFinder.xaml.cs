@@ -165,8 +165,8 @@ namespace UISketch.Controls.ItemFinder
                 }
             }
 
-            // sort the items
-            find.Sort((a,b) => b.Length.CompareTo(a.Length));
+            // sort the items: the shortest prefix match is the closest, and comes first
+            find.Sort((a,b) => a.Length.CompareTo(b.Length));
             find2.Sort((a, b) => a.ToLowerInvariant().IndexOf(text).CompareTo(b.ToLowerInvariant().IndexOf(text)));
 
             // copy them across

@@ -280,8 +280,8 @@ namespace UISketch.ItemManipulation.Changes
 
         if (!child.IsMeasureValid)
           child.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-        Point nodeOrigin = new Point(xPosition + Math.Floor(childrenWidth / 2), ypos);
         Size nodeSize = child.DesiredSize;
+        Point nodeOrigin = new Point(xPosition + Math.Floor((childrenWidth - nodeSize.Width) / 2), ypos);
 
         // Nodes get z-order falling with depth and lines rising with depth, so every node draws
         // above every line.
