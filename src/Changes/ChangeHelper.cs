@@ -30,15 +30,15 @@ namespace UISketch.Changes
 
         public static bool ContainsChange(this UISketch.Model.ISketchItemContainer container, Guid target, IChangeOracle oracle)
         {
-            Stack<UISketch.Model.ISketchItemContainer> subtasks = new Stack<UISketch.Model.ISketchItemContainer>();
-            subtasks.Push(container);
-            while (subtasks.Count > 0)
+            Stack<UISketch.Model.ISketchItemContainer> pending = new Stack<UISketch.Model.ISketchItemContainer>();
+            pending.Push(container);
+            while (pending.Count > 0)
             {
-                var current = subtasks.Pop();
+                var current = pending.Pop();
                 if (oracle.Equivalent(current.ChangeIdentifier, target))
                     return true;
                 foreach (var child in current.Items)
-                    subtasks.Push((UISketch.Model.ISketchItemContainer)child);
+                    pending.Push(child);
             }
             return false;
         }

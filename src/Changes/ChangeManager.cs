@@ -187,11 +187,11 @@ namespace UISketch.Changes
 				m_Change = cs;
 			}
 
-			#region Resolved Identifier
+			#region Identifier
 			public ChangeId Identifier { get { return m_Identifier; } }
 			#endregion
 
-			#region Resolved Tree
+			#region Tree
 			/// <summary>
 			/// Empty until the node is linked below another one.
 			/// </summary>
@@ -488,8 +488,7 @@ namespace UISketch.Changes
 				}
 				if (m_PartialUndo)
 				{
-					bool ret = UndoOnly(m_ActiveChanges[m_ActiveChanges.Count - 1].Guid, Guid.Empty, true);
-					return ret;
+					return UndoOnly(m_ActiveChanges[m_ActiveChanges.Count - 1].Guid, Guid.Empty, true);
 				}
 				ChangeId id = m_ActiveChanges[m_ActiveChanges.Count - 1];
 				Change chg = m_Changes[id];
@@ -592,31 +591,30 @@ namespace UISketch.Changes
 					remap = map.ReverseMap;
 				}
 				ChangeId id = m_ActiveChanges[idx];
-				Change chg2;
-				if (!m_Changes.TryGetValue(id, out chg2) || chg2 == null)
+				Change undoChange;
+				if (!m_Changes.TryGetValue(id, out undoChange) || undoChange == null)
 				{
 					return false;
 				}
-				System.Diagnostics.Trace.WriteLine(string.Format("Undo only: {0}", chg2));
-				Interface.IChangeable chbl;
+				System.Diagnostics.Trace.WriteLine(string.Format("Undo only: {0}", undoChange));
+				Interface.IChangeable changeable;
 				if (map == null)
 				{
-					chbl = FindTarget(chg2.Target);
+					changeable = FindTarget(undoChange.Target);
 				}
 				else
 				{
 					System.Diagnostics.Trace.WriteLine("(Remapped)");
-					chbl = FindTarget(remap.EquivalentGuid(chg2.Target));
+					changeable = FindTarget(remap.EquivalentGuid(undoChange.Target));
 				}
-				Interface.IChangeOracle oracle = m_Oracle;
 				Interface.IChange[] splitChanges;
 				if (target != Guid.Empty) 
 				{
-					splitChanges = ChangeHelper.Split (chg2, new Interface.IChangeable[] { FindTarget(target) }, remap);
+					splitChanges = ChangeHelper.Split (undoChange, new Interface.IChangeable[] { FindTarget(target) }, remap);
 				}
 				else 
 				{
-					splitChanges = new ChangeManager.Change[] { chg2 };
+					splitChanges = new ChangeManager.Change[] { undoChange };
 				}
 				if (splitChanges == null || splitChanges.Length == 0) 
 				{
@@ -627,9 +625,9 @@ namespace UISketch.Changes
 				// even when the split gave one piece.
 				if (remap != null)
 				{
-					splitChanges = new Interface.IChange[] { splitChanges[0], chg2 };
+					splitChanges = new Interface.IChange[] { splitChanges[0], undoChange };
 					splitChanges[0] = new RemappedChange(splitChanges[0], remap);
-					splitChanges[1] = new RemappedUndone(chg2, remap);
+					splitChanges[1] = new RemappedUndone(undoChange, remap);
 				}
 				// A single piece means the whole change is undone in place. Otherwise the kept
 				// part replaces it in the active list, and the undone part goes to the undone
@@ -643,16 +641,16 @@ namespace UISketch.Changes
 				{
 					System.Diagnostics.Trace.WriteLine(string.Format("Not undoing: {0}", splitChanges[1]));
 					System.Diagnostics.Trace.WriteLine(string.Format("Undo only split: {0}", splitChanges[0]));
-					Change ch1 = new Change (splitChanges[1]);
-					chg2 = new Change (splitChanges[0]);
-					m_Changes.Add (ch1.Identifier, ch1);
-					m_Changes.Add (chg2.Identifier, chg2);
-					m_OrphanedChanges.Add (ch1.Identifier);
-					m_OrphanedChanges.Add (chg2.Identifier);
-					m_ActiveChanges[idx] = ch1.Identifier;
-					m_UndoneChanges.Add (chg2.Identifier);
+					Change kept = new Change (splitChanges[1]);
+					undoChange = new Change (splitChanges[0]);
+					m_Changes.Add (kept.Identifier, kept);
+					m_Changes.Add (undoChange.Identifier, undoChange);
+					m_OrphanedChanges.Add (kept.Identifier);
+					m_OrphanedChanges.Add (undoChange.Identifier);
+					m_ActiveChanges[idx] = kept.Identifier;
+					m_UndoneChanges.Add (undoChange.Identifier);
 				}
-				chg2.Reverse(chbl, oracle);
+				undoChange.Reverse(changeable, m_Oracle);
 				UpdatePartialChangeStatus();
 				OnStatusChanged();
 				return true;
@@ -700,8 +698,8 @@ namespace UISketch.Changes
 			{
 				return false;
 			}
-			Interface.IChangeable changeable2 = FindTarget(chg.Target);
-			chg.Perform(changeable2, this);
+			Interface.IChangeable changeable = FindTarget(chg.Target);
+			chg.Perform(changeable, this);
 			m_ActiveChanges.Add(chg.Identifier);
 			// Redoing the most recently undone change keeps the rest of the redo list. Choosing
 			// another branch makes it invalid.
@@ -734,12 +732,12 @@ namespace UISketch.Changes
 			Interface.IChangeEquivalenceMap remap = null;
 			for (int i = m_ActiveChanges.Count - 1; i >= 0; i--)
 			{
-				Change id = m_Changes[m_ActiveChanges[i]];
-				if (id.CanApplyTo(changeable, oracle))
+				Change chg = m_Changes[m_ActiveChanges[i]];
+				if (chg.CanApplyTo(changeable, oracle))
 				{
 					return m_ActiveChanges[i].Guid;
 				}
-				Interface.IChangeEquivalenceMap map = id.MapForTarget(target, false);
+				Interface.IChangeEquivalenceMap map = chg.MapForTarget(target, false);
 				if (map != null)
 				{
 					if (remap == null)
@@ -798,54 +796,54 @@ namespace UISketch.Changes
 				{
 					return;
 				}
-				int free = 0;
-				Change prev1 = null;
-				int find;
+				int rewriteFrom = 0;
+				Change prev = null;
+				int index;
 				Change chg;
-				Change borrow;
-				// free ends as the index of the first broken link (the orphan's own index when the
-				// link breaks after an orphan), or as the last index if no link is broken. With three
-				// actives and no break, free is 2, so only the last entry is copied.
-				for(find = 1; find < m_ActiveChanges.Count; find++)
+				Change rewritten;
+				// rewriteFrom ends as the index of the first broken link (the orphan's own index when
+				// the link breaks after an orphan), or as the last index if no link is broken. With
+				// three actives and no break, rewriteFrom is 2, so only the last entry is copied.
+				for(index = 1; index < m_ActiveChanges.Count; index++)
 				{
-					chg = m_Changes[m_ActiveChanges[find]];
-					free = m_OrphanedChanges.Contains(m_ActiveChanges[find - 1]) ? find - 1 : find;
-					if (!object.Equals(chg.ParentId, m_ActiveChanges[find - 1]) || m_OrphanedChanges.Contains(m_ActiveChanges[find - 1]))
+					chg = m_Changes[m_ActiveChanges[index]];
+					rewriteFrom = m_OrphanedChanges.Contains(m_ActiveChanges[index - 1]) ? index - 1 : index;
+					if (!object.Equals(chg.ParentId, m_ActiveChanges[index - 1]) || m_OrphanedChanges.Contains(m_ActiveChanges[index - 1]))
 					{
 						break;
 					}
 				}
-				List<ChangeId> actives = m_ActiveChanges.GetRange(0, free);
-				if (free > 0)
+				List<ChangeId> actives = m_ActiveChanges.GetRange(0, rewriteFrom);
+				if (rewriteFrom > 0)
 				{
-					prev1 = m_Changes[m_ActiveChanges[free - 1]];
+					prev = m_Changes[m_ActiveChanges[rewriteFrom - 1]];
 				}
-				for (find = free; find < m_ActiveChanges.Count; find++)
+				for (index = rewriteFrom; index < m_ActiveChanges.Count; index++)
 				{
-					chg = m_Changes[m_ActiveChanges[find]];
+					chg = m_Changes[m_ActiveChanges[index]];
 					if (m_OrphanedChanges.Contains(chg.Identifier))
 					{
-						borrow = chg;
+						rewritten = chg;
 						m_OrphanedChanges.Remove(chg.Identifier);
 					}
 					else
 					{
 						// Non-orphan nodes after the break are copied, not moved. Their old tree
 						// position stays intact for FollowingChanges, and the copy gets a new id.
-						borrow = new Change(chg.RepresentedChange);
-						m_Changes[borrow.Identifier] = borrow;
+						rewritten = new Change(chg.RepresentedChange);
+						m_Changes[rewritten.Identifier] = rewritten;
 					}
-					if (prev1 != null)
+					if (prev != null)
 					{
-						borrow.ParentId = prev1.Identifier;
-						prev1.ChildIds.Add(borrow.Identifier);
+						rewritten.ParentId = prev.Identifier;
+						prev.ChildIds.Add(rewritten.Identifier);
 					}
 					else
 					{
-						m_RootChanges.Add(borrow.Identifier);
+						m_RootChanges.Add(rewritten.Identifier);
 					}
-					actives.Add(borrow.Identifier);
-					prev1 = borrow;
+					actives.Add(rewritten.Identifier);
+					prev = rewritten;
 				}
 				foreach (ChangeId change in m_OrphanedChanges)
 				{

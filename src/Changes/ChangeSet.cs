@@ -90,7 +90,7 @@ namespace UISketch.Changes
 
             // An empty changeset counts as applicable to any non-null target, so it never blocks
             // an undo or redo step.
-            return false || m_Changes.Count == 0;
+            return m_Changes.Count == 0;
         }
 
         // Performs the change on a specified target
@@ -218,9 +218,8 @@ namespace UISketch.Changes
                         firstGroup = targetInList;
                     }
 
-                    IChange result = change;
                     if (firstGroup)
-                        firstChanges.Add(result);
+                        firstChanges.Add(change);
                     else
                         secondChanges.Add(change);
                 }

@@ -210,10 +210,10 @@ namespace UISketch.Changes
 				throw new InvalidOperationException("Object is not a dependency object");
 			for (int i = 0; i < m_Path.Length - 1; ++i)
 			{
-				DependencyObject temporary = current.GetValue(m_Path[i]) as DependencyObject;
-				if (temporary == null)
+				DependencyObject nextObject = current.GetValue(m_Path[i]) as DependencyObject;
+				if (nextObject == null)
 					throw new InvalidOperationException("Change path is invalid");
-				current = temporary;
+				current = nextObject;
 			}
 			current.SetValue(m_Path[m_Path.Length - 1], value);
 		}

@@ -90,7 +90,7 @@ namespace UISketch.Changes
 		/// Reverses this change on the specified target.
 		/// </summary>
 		/// <param name="target">The target to revert.</param>
-		/// <param name="oracle">The oracle oracle.</param>
+		/// <param name="oracle">The change oracle.</param>
 		public void Reverse(IChangeable target, IChangeOracle oracle)
 		{
 			m_OriginalChange.Perform(target, oracle);
@@ -162,7 +162,7 @@ namespace UISketch.Changes
 		/// The specified change map.
 		/// </returns>
 		/// <remarks>This method is almost the same as calling the method
-		/// on <see cref="RemappingChange{T}"/>, except that the sense of
+		/// on the original <see cref="IRemappingChange"/>, except that the sense of
 		/// forward/reverse are reversed.</remarks>
 		public IChangeEquivalenceMap MapForTarget(Guid target, bool forward)
 		{

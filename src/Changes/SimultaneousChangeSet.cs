@@ -153,8 +153,8 @@ namespace UISketch.Changes
 		/// </param>
 		public void Perform(IChangeable target, IChangeOracle oracle)
 		{
-			IChangeable target2 = target;
-			if (target2 == null)
+			IChangeable realTarget = target;
+			if (realTarget == null)
 				throw new ArgumentNullException("target");
 
 			foreach (IChange change in m_Changes.Values)
@@ -164,17 +164,17 @@ namespace UISketch.Changes
 				// when it is not.
 				if (change.Target == Guid.Empty)
 				{
-					target2 = target;
+					realTarget = target;
 				}
-				else if (target2 == null || !oracle.Equivalent(target2.ChangeIdentifier, change.Target))
+				else if (realTarget == null || !oracle.Equivalent(realTarget.ChangeIdentifier, change.Target))
 				{
-					target2 = oracle.FindTarget(change.Target);
+					realTarget = oracle.FindTarget(change.Target);
 				}
 
 				// A change whose target cannot be found is skipped silently, which matters when a
 				// remap cuts a group down to part of its objects.
-				if (target2 != null)
-					change.Perform(target2, oracle);
+				if (realTarget != null)
+					change.Perform(realTarget, oracle);
 			}
 		}
 
@@ -185,23 +185,23 @@ namespace UISketch.Changes
 		/// <param name="oracle">Oracle to reverse.</param>
 		public void Reverse(IChangeable target, IChangeOracle oracle)
 		{
-			IChangeable target2 = target;
-			if (target2 == null)
+			IChangeable realTarget = target;
+			if (realTarget == null)
 				throw new ArgumentNullException("target");
 
 			foreach (IChange change in m_Changes.Values)
 			{
 				if (change.Target == Guid.Empty)
 				{
-					target2 = target;
+					realTarget = target;
 				}
-				else if (target2 == null || !oracle.Equivalent(target2.ChangeIdentifier, change.Target))
+				else if (realTarget == null || !oracle.Equivalent(realTarget.ChangeIdentifier, change.Target))
 				{
-					target2 = oracle.FindTarget(change.Target);
+					realTarget = oracle.FindTarget(change.Target);
 				}
 
-				if (target2 != null)
-					change.Reverse(target2, oracle);
+				if (realTarget != null)
+					change.Reverse(realTarget, oracle);
 			}
 		}
 
@@ -266,9 +266,9 @@ namespace UISketch.Changes
 
 			// The set's own Target is Guid.Empty, so this asks whether the caller placed
 			// Guid.Empty among the targets; targetless changes follow that answer.
-			bool targetGuid = guids.Contains(Target);
+			bool targetInList = guids.Contains(Target);
 			Dictionary<ChangeKey, IChange> contained = new Dictionary<ChangeKey, IChange>();
-			Dictionary<ChangeKey, IChange> not_contained = new Dictionary<ChangeKey, IChange>();
+			Dictionary<ChangeKey, IChange> notContained = new Dictionary<ChangeKey, IChange>();
 			foreach (KeyValuePair<ChangeKey, IChange> kv in m_Changes)
 			{
 				ISplittableChange change = kv.Value as ISplittableChange;
@@ -282,11 +282,11 @@ namespace UISketch.Changes
 						if (changes.Length > 0)
 							contained.Add(kv.Key, changes[0]);
 						if (changes.Length > 1)
-							not_contained.Add(kv.Key, changes[1]);
+							notContained.Add(kv.Key, changes[1]);
 					}
 					else
 					{
-						not_contained.Add(kv.Key, kv.Value);
+						notContained.Add(kv.Key, kv.Value);
 					}
 				}
 				else
@@ -298,15 +298,14 @@ namespace UISketch.Changes
 					if (mapped != Guid.Empty && guids.Contains(mapped))
 						match = true;
 					if (mapped == Guid.Empty)
-						match = targetGuid;
-					IChange c = kv.Value;
+						match = targetInList;
 					if (match)
-						contained.Add(kv.Key, c);
+						contained.Add(kv.Key, kv.Value);
 					else
-						not_contained.Add(kv.Key, kv.Value);
+						notContained.Add(kv.Key, kv.Value);
 				}
 			}
-			if (not_contained.Count == 0)
+			if (notContained.Count == 0)
 			{
 				// Without a remap this instance is reused. With a remap a new set is built from
 				// the split parts, since those can differ from the originals.
@@ -320,7 +319,7 @@ namespace UISketch.Changes
 			return new SimultaneousChangeSet[]
 			       	{
 			       		new SimultaneousChangeSet(contained),
-			       		new SimultaneousChangeSet(not_contained)
+			       		new SimultaneousChangeSet(notContained)
 			       	};
 		}
 
