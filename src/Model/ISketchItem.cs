@@ -87,7 +87,7 @@ namespace UISketch.Model
         /// <summary>
         ///     Adds an ISketchItem of the given type at the given location; 
         /// </summary>
-        ISketchItem AddItem(string Type, Point position);
+        ISketchItem AddItem(string itemType, Point position);
 
         /// <summary>
         ///     Returns the position of the given item in the container.

@@ -48,8 +48,8 @@ namespace UISketch.Model.Basic
 				do
 				{
 					newValue = h;
-					PropertyChangedEventHandler newValue2 = (PropertyChangedEventHandler)Delegate.Combine( newValue, value );
-					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>( ref this.handler, newValue2, newValue );
+					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(
+						ref this.handler, (PropertyChangedEventHandler)Delegate.Combine( newValue, value ), newValue );
 				}
 				while ( h != newValue );
 			}
@@ -60,8 +60,8 @@ namespace UISketch.Model.Basic
 				do
 				{
 					newValue = h;
-					PropertyChangedEventHandler newValue2 = (PropertyChangedEventHandler)Delegate.Remove( newValue, value );
-					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>( ref this.handler, newValue2, newValue );
+					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(
+						ref this.handler, (PropertyChangedEventHandler)Delegate.Remove( newValue, value ), newValue );
 				}
 				while ( h != newValue );
 			}

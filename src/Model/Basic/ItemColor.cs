@@ -37,8 +37,8 @@ namespace UISketch.Model.Basic
 				do
 				{
 					newValue = h;
-					PropertyChangedEventHandler newValue2 = (PropertyChangedEventHandler)Delegate.Combine( newValue, value );
-					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>( ref this.handler, newValue2, newValue );
+					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(
+						ref this.handler, (PropertyChangedEventHandler)Delegate.Combine( newValue, value ), newValue );
 				}
 				while ( h != newValue );
 			}
@@ -49,8 +49,8 @@ namespace UISketch.Model.Basic
 				do
 				{
 					newValue = h;
-					PropertyChangedEventHandler newValue2 = (PropertyChangedEventHandler)Delegate.Remove( newValue, value );
-					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>( ref this.handler, newValue2, newValue );
+					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(
+						ref this.handler, (PropertyChangedEventHandler)Delegate.Remove( newValue, value ), newValue );
 				}
 				while ( h != newValue );
 			}
@@ -73,8 +73,7 @@ namespace UISketch.Model.Basic
 		{
 			get
 			{
-				double? value = (double?)GetValue( AlphaProperty );
-				return value.HasValue ? value.GetValueOrDefault() : 1.0;
+				return (double?)GetValue( AlphaProperty ) ?? 1.0;
 			}
 			set
 			{
@@ -90,8 +89,7 @@ namespace UISketch.Model.Basic
 		{
 			get
 			{
-				double? value = (double?)GetValue( RedProperty );
-				return value.HasValue ? value.GetValueOrDefault() : 1.0;
+				return (double?)GetValue( RedProperty ) ?? 1.0;
 			}
 			set
 			{
@@ -106,8 +104,7 @@ namespace UISketch.Model.Basic
 		{
 			get
 			{
-				double? value = (double?)GetValue( GreenProperty );
-				return value.HasValue ? value.GetValueOrDefault() : 1.0;
+				return (double?)GetValue( GreenProperty ) ?? 1.0;
 			}
 			set
 			{
@@ -122,8 +119,7 @@ namespace UISketch.Model.Basic
 		{
 			get
 			{
-				double? value = (double?)GetValue( BlueProperty );
-				return value.HasValue ? value.GetValueOrDefault() : 1.0;
+				return (double?)GetValue( BlueProperty ) ?? 1.0;
 			}
 			set
 			{

@@ -45,8 +45,7 @@ namespace UISketch.Model.Basic
 		{
 			get
 			{
-				int? value = (int?)this.GetValue( SelectedItemProperty );
-				return value.HasValue ? value.GetValueOrDefault() : -1;
+				return (int?)this.GetValue( SelectedItemProperty ) ?? -1;
 			}
 			set { this.SetValue( SelectedItemProperty, value ); }
 		}
@@ -75,8 +74,8 @@ namespace UISketch.Model.Basic
 				do
 				{
 					newValue = h;
-					PropertyChangedEventHandler newValue2 = (PropertyChangedEventHandler)Delegate.Combine( newValue, value );
-					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>( ref this.handler, newValue2, newValue );
+					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(
+						ref this.handler, (PropertyChangedEventHandler)Delegate.Combine( newValue, value ), newValue );
 				}
 				while ( h != newValue );
 			}
@@ -87,8 +86,8 @@ namespace UISketch.Model.Basic
 				do
 				{
 					newValue = h;
-					PropertyChangedEventHandler newValue2 = (PropertyChangedEventHandler)Delegate.Remove( newValue, value );
-					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>( ref this.handler, newValue2, newValue );
+					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(
+						ref this.handler, (PropertyChangedEventHandler)Delegate.Remove( newValue, value ), newValue );
 				}
 				while ( h != newValue );
 			}

@@ -30,8 +30,7 @@ namespace UISketch.Model.Basic
 		{
 			get
 			{
-				int? value = (int?)this.GetValue( s_DpLink );
-				return value.HasValue ? value.GetValueOrDefault() : -1;
+				return (int?)this.GetValue( s_DpLink ) ?? -1;
 			}
 			set
 			{
@@ -80,8 +79,8 @@ namespace UISketch.Model.Basic
 				do
 				{
 					newValue = h;
-					PropertyChangedEventHandler newValue2 = (PropertyChangedEventHandler)Delegate.Combine( newValue, value );
-					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>( ref this.handler, newValue2, newValue );
+					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(
+						ref this.handler, (PropertyChangedEventHandler)Delegate.Combine( newValue, value ), newValue );
 				}
 				while ( h != newValue );
 			}
@@ -92,8 +91,8 @@ namespace UISketch.Model.Basic
 				do
 				{
 					newValue = h;
-					PropertyChangedEventHandler newValue2 = (PropertyChangedEventHandler)Delegate.Remove( newValue, value );
-					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>( ref this.handler, newValue2, newValue );
+					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(
+						ref this.handler, (PropertyChangedEventHandler)Delegate.Remove( newValue, value ), newValue );
 				}
 				while ( h != newValue );
 			}

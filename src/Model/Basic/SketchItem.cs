@@ -235,28 +235,28 @@ namespace UISketch.Model.Basic {
                 throw new ArgumentNullException("item");
             if(item.Container == this)
                 return;
-            var targetItem = item as IInternalSketchItem;
-            if(targetItem == null)
+            var internalItem = item as IInternalSketchItem;
+            if(internalItem == null)
                 return;
 
             var oldContainer = item.Container as IInternalSketchItemContainer;
-            var ident = new IdentifierChange(item);
+            var identifierChange = new IdentifierChange(item);
             // An internal container records a move change and drops the item quietly through
             // WillMove; any other container removes it through RemoveItem, and the item is
             // recorded as newly added together with its full restore state.
             if(oldContainer != null) {
-                AddChange(new MoveItemChange(this, item, ident));
+                AddChange(new MoveItemChange(this, item, identifierChange));
                 oldContainer.WillMove(item);
             } else {
                 item.Container.RemoveItem(item);
                 AddChange(new AddItemToContainerChange(this, item, new Point()));
                 AddChange(new TargetedChange(item.GetRestoreState(), item.ChangeIdentifier));
             }
-            targetItem.SetContainer(this);
+            internalItem.SetContainer(this);
             // During undo the identifier change is not performed again, so replaying the history
             // does not reassign identifiers.
             if(!undoing) {
-                ident.Perform(item, new ContainerOracle(item));
+                identifierChange.Perform(item, new ContainerOracle(item));
             }
             m_Items.Add(item);
             m_ItemPosition.Add(new Point());
@@ -265,11 +265,11 @@ namespace UISketch.Model.Basic {
         public ISketchItem AddItem(string itemType, Point position) {
             // Identifiers come from the page, so they are unique across all nested containers, not
             // just within this one.
-            var nuItem = CreateItem(m_Page.GetNextIdentifier(), this, itemType);
-            m_Items.Add(nuItem);
+            var newItem = CreateItem(m_Page.GetNextIdentifier(), this, itemType);
+            m_Items.Add(newItem);
             m_ItemPosition.Add(position);
-            AddChange(new AddItemToContainerChange(this, nuItem, position));
-            return nuItem;
+            AddChange(new AddItemToContainerChange(this, newItem, position));
+            return newItem;
         }
 
         private int IndexOfItem(ISketchItem item) {

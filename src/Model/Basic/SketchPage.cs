@@ -194,17 +194,17 @@ namespace UISketch.Model.Basic
             if (item.Container == this)
                 return;
 
-            var iteminternal = item as IInternalSketchItem;
-            if (iteminternal == null)
+            var internalItem = item as IInternalSketchItem;
+            if (internalItem == null)
                 return;
 
-            var parent = item.Container as IInternalSketchItemContainer;
+            var oldContainer = item.Container as IInternalSketchItemContainer;
             var identifierChange = new IdentifierChange(item);
 
             // Containers that support WillMove drop the item silently and the whole move is one
             // MoveItemChange; any other container removes it through RemoveItem, and this page
             // records a re-add plus the item's restore state.
-            if (parent != null)
+            if (oldContainer != null)
             {
                 AddChange(
                     new MoveItemChange(
@@ -212,7 +212,7 @@ namespace UISketch.Model.Basic
                         item,
                         identifierChange));
 
-                parent.WillMove(item);
+                oldContainer.WillMove(item);
             }
             else
             {
@@ -229,7 +229,7 @@ namespace UISketch.Model.Basic
             }
 
 
-            iteminternal.SetContainer(this);
+            internalItem.SetContainer(this);
             if (!undoing)
                 identifierChange.Perform(item, new ContainerOracle(item));
             m_Items.Add(item);

@@ -14,19 +14,19 @@ namespace UISketch.Model.Changes {
 		private readonly Guid m_SourceContainer;
 		private readonly Guid m_TargetContainer;
 		private readonly Guid m_ExtendedPropsGuid;
-		private readonly IdentifierChange m_NewGuid;
+		private readonly IdentifierChange m_IdentifierChange;
 		private readonly string m_ItemType;
 		private readonly IChange m_Restore;
 		private readonly Point m_OriginalPosition;
 		#endregion
 
 		#region Constructor
-		public MoveItemChange(ISketchItemContainer newContainer, ISketchItem movingItem, IdentifierChange newGuid) {
+		public MoveItemChange(ISketchItemContainer newContainer, ISketchItem movingItem, IdentifierChange identifierChange) {
 			if (newContainer == null) throw new ArgumentNullException("newContainer");
 			if (movingItem == null) throw new ArgumentNullException("movingItem");
 			m_SourceContainer = movingItem.Container.ChangeIdentifier;
 			m_TargetContainer = newContainer.ChangeIdentifier;
-			m_NewGuid = newGuid;
+			m_IdentifierChange = identifierChange;
 			m_ExtendedPropsGuid = movingItem.ExtendedProperties.ChangeIdentifier;
 			m_ItemType = movingItem.Type;
 			// The full item state is captured now so a split can rebuild the item in the other
@@ -36,7 +36,7 @@ namespace UISketch.Model.Changes {
 		}
 		#endregion
 
-		#region IMergeableChange Members
+		#region IChange, ISplittableChange and IRemappingChange Members
 
 
 		public bool Empty {
@@ -66,22 +66,22 @@ namespace UISketch.Model.Changes {
 		public void Perform(IChangeable target, IChangeOracle oracle) {
 			if (target == null) return;
 			ISketchItemContainer container = oracle.FindTarget(m_TargetContainer) as ISketchItemContainer;
-			ISketchItem targetItem = oracle.FindTarget(m_NewGuid.Target) as ISketchItem;
+			ISketchItem targetItem = oracle.FindTarget(m_IdentifierChange.Target) as ISketchItem;
 			if (container == null || targetItem == null) return;
 			// The item is moved first and only then re-identified, so the target lookup above must
 			// use the pre-move identifier.
 			container.MoveItem(targetItem, true);
-			m_NewGuid.Perform(targetItem, oracle);
+			m_IdentifierChange.Perform(targetItem, oracle);
 		}
 
 		public void Reverse(IChangeable target, IChangeOracle oracle) {
 			if (target == null) return;
 			ISketchItemContainer container = oracle.FindTarget(m_SourceContainer) as ISketchItemContainer;
 			// Reverse looks the item up by its new identifier, matching the state left by Perform.
-			ISketchItem targetItem = oracle.FindTarget(m_NewGuid.NewTarget) as ISketchItem;
+			ISketchItem targetItem = oracle.FindTarget(m_IdentifierChange.NewTarget) as ISketchItem;
 			if (container == null || targetItem == null) return;
 			container.MoveItem(targetItem, true);
-			m_NewGuid.Reverse(targetItem, oracle);
+			m_IdentifierChange.Reverse(targetItem, oracle);
 		}
 
 		public IChange[] Split(ICollection<Guid> targets, IChangeEquivalenceMap remap) {
@@ -109,32 +109,29 @@ namespace UISketch.Model.Changes {
 
 			//For target, when remapped, define equivalence between new and old
 			//GUIDs for the item.
-			IChange eqPair = new EquivalenceChange(m_NewGuid);
+			IChange eqPair = new EquivalenceChange(m_IdentifierChange);
 
 			//Original half of the split change
 			//Remove this item from its container
 			originalForTarget.AddChange(new RemoveItemFromContainerChange(
-				m_SourceContainer, m_NewGuid.Target, m_ExtendedPropsGuid, m_ItemType, m_OriginalPosition, m_Restore));
+				m_SourceContainer, m_IdentifierChange.Target, m_ExtendedPropsGuid, m_ItemType, m_OriginalPosition, m_Restore));
 
 			//Remap half of the split change
 			//First define the equivalence pair between containers and items
 			remappedForTarget.AddChange(eqPair);
 			//Now add the item back in
-			remappedForTarget.AddChange(new AddItemToContainerChange(m_TargetContainer, m_NewGuid.NewTarget,
-				m_NewGuid.NewFromOld(m_ExtendedPropsGuid), m_ItemType, new Point(0, 0)));
+			remappedForTarget.AddChange(new AddItemToContainerChange(m_TargetContainer, m_IdentifierChange.NewTarget,
+				m_IdentifierChange.NewFromOld(m_ExtendedPropsGuid), m_ItemType, new Point(0, 0)));
 			//Change the state of that item as necessary
-			remappedForTarget.AddChange(new RemappedChange(new TargetedChange(m_Restore, m_NewGuid.NewTarget), m_NewGuid));
-
-			IChange originalChange = originalForTarget;
-			IChange remappedChange = remappedForTarget;
+			remappedForTarget.AddChange(new RemappedChange(new TargetedChange(m_Restore, m_IdentifierChange.NewTarget), m_IdentifierChange));
 
 			// The half for the targeted container comes first in the result.
-			if (sourceContained) return new IChange[] { originalChange, remappedChange };
-			return new IChange[] { remappedChange, originalChange };
+			if (sourceContained) return new IChange[] { originalForTarget, remappedForTarget };
+			return new IChange[] { remappedForTarget, originalForTarget };
 		}
 
 		public IChangeEquivalenceMap MapForTarget(Guid target, bool forward) {
-			return m_NewGuid.MapForTarget(target, forward);
+			return m_IdentifierChange.MapForTarget(target, forward);
 		}
 
 		public void RemapSplit(out IChange original, out IChange remapped) {
@@ -146,7 +143,7 @@ namespace UISketch.Model.Changes {
 		}
 
 		public override string ToString() {
-			return string.Format("Move item to new container");
+			return "Move item to new container";
 		}
 
 		#endregion

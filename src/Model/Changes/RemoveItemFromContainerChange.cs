@@ -45,7 +45,7 @@ namespace UISketch.Model.Changes {
 			m_Position = position;
 		}
 
-		#region IMergeableChange Members
+		#region IChange Members
 
 		public bool Empty {
 			get { return false; }

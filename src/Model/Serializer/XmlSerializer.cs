@@ -129,10 +129,9 @@ namespace UISketch.Model.Serializer
             }
 
             // Do not write any elements if there are no children
-            bool hasItems = container.Items.Any();
             // An empty container writes no "Items" element, and Read treats a missing element as
             // having no children.
-            if (!hasItems)
+            if (!container.Items.Any())
             {
                 return;
             }
@@ -624,23 +623,23 @@ namespace UISketch.Model.Serializer
             };
         }
 
-        private ISketchItemTextStyle ReadTextStyle(XmlElement state)
+        private ISketchItemTextStyle ReadTextStyle(XmlElement style)
         {
             return new ItemTextStyle
             {
-                HorizontalAlignment = (Enum.Parse(typeof(HorizontalAlignment), state.Attributes["Alignment"].InnerText) as HorizontalAlignment?) ?? HorizontalAlignment.Center
+                HorizontalAlignment = (Enum.Parse(typeof(HorizontalAlignment), style.Attributes["Alignment"].InnerText) as HorizontalAlignment?) ?? HorizontalAlignment.Center
             };
         }
 
-        private ISketchItemExtraText ReadExtraText(XmlElement state)
+        private ISketchItemExtraText ReadExtraText(XmlElement extraText)
         {
             // SelectedItem is an index into the text list and is not checked against the number of
             // Text elements read.
-            int selectedItem = int.Parse(state.Attributes["SelectedItem"].InnerText, CultureInfo.InvariantCulture);
+            int selectedItem = int.Parse(extraText.Attributes["SelectedItem"].InnerText, CultureInfo.InvariantCulture);
 
             ObservableCollection<string> extraTextItems = new ObservableCollection<string>();
 
-            foreach (Object node in state.ChildNodes)
+            foreach (Object node in extraText.ChildNodes)
             {
                 XmlElement textElement = node as XmlElement;
                 if (textElement == null || textElement.Name != "Text")

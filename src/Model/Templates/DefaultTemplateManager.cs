@@ -11,7 +11,7 @@ namespace UISketch.Model.Templates
     internal sealed class DefaultTemplateManager : ISketchTemplateManager
     {
         #region Private members
-        private static ISketchTemplateManager m_DefaultTemplates;
+        private static ISketchTemplateManager s_DefaultTemplates;
         #endregion
 
         #region Constructor
@@ -21,7 +21,7 @@ namespace UISketch.Model.Templates
             // once the application is set up.
             StreamResourceInfo defaultTemplatesStream = System.Windows.Application.GetResourceStream(new Uri("/Templates/templates.uisketch", UriKind.Relative));
 
-            // A missing resource leaves m_DefaultTemplates null, and every lookup below then gives
+            // A missing resource leaves s_DefaultTemplates null, and every lookup below then gives
             // empty or null results instead of throwing.
             if (defaultTemplatesStream == null)
             {
@@ -37,7 +37,7 @@ namespace UISketch.Model.Templates
                 return;
             }
 
-            m_DefaultTemplates = new DocumentTemplateManager(document);
+            s_DefaultTemplates = new DocumentTemplateManager(document);
         }
         #endregion
 
@@ -45,18 +45,18 @@ namespace UISketch.Model.Templates
 
         public IEnumerable<ISketchTemplateItem> ExactMatches(string searchPhrase)
         {
-            if (m_DefaultTemplates != null)
+            if (s_DefaultTemplates != null)
             {
-                return m_DefaultTemplates.ExactMatches(searchPhrase);
+                return s_DefaultTemplates.ExactMatches(searchPhrase);
             }
             return new ISketchTemplateItem[] { }; // None found
         }
 
         public IEnumerable<ISketchTemplateItem> PartialMatches(string searchPhrase)
         {
-            if (m_DefaultTemplates != null)
+            if (s_DefaultTemplates != null)
             {
-                return m_DefaultTemplates.PartialMatches(searchPhrase);
+                return s_DefaultTemplates.PartialMatches(searchPhrase);
             }
             return new ISketchTemplateItem[] { }; // None found
 
@@ -64,9 +64,9 @@ namespace UISketch.Model.Templates
 
         public ISketchTemplateItem ItemWithIdentifier(string identifier)
         {
-            if (m_DefaultTemplates != null)
+            if (s_DefaultTemplates != null)
             {
-                return m_DefaultTemplates.ItemWithIdentifier(identifier);
+                return s_DefaultTemplates.ItemWithIdentifier(identifier);
             }
             return null;
         }

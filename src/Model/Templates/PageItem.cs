@@ -207,10 +207,10 @@ namespace UISketch.Model.Templates
         {
             get
             {
-                int pageCount = this.m_Page.Items.Count();
+                int itemCount = this.m_Page.Items.Count();
                 // A single element is offered as it is. Zero or several elements are wrapped in
                 // one block, and an empty page gives a block of size 0 x 0.
-                if (pageCount == 1)
+                if (itemCount == 1)
                     return this.m_Page.Items.First();
                 else
                     return new PageItem(this.m_Page.Items);
