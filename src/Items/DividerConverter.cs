@@ -42,8 +42,7 @@ namespace UISketch.Items {
 
       // Rebuilds the length as segments times section size, so the trailing partial segment is
       // counted in full.
-      double resultSize = elements.Sum(obj=>sectionSize);
-      return resultSize;
+      return elements.Sum(obj=>sectionSize);
     }
   }
 }

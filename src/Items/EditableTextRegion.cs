@@ -42,18 +42,18 @@ namespace UISketch.Items
         /// </summary>
         private static readonly DependencyProperty s_ItemProperty =
             DependencyProperty.Register("Item", typeof(IItemRepresentation), typeof(EditableTextRegion),
-                                        new PropertyMetadata((IItemRepresentation)null, OnItemChanged));
+                                        new PropertyMetadata(null, OnItemChanged));
 
         private static void OnItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            EditableTextRegion x = d as EditableTextRegion;
-            if (x == null)
+            EditableTextRegion region = d as EditableTextRegion;
+            if (region == null)
                 return;
 
             // Tell wpf that what we got back from Item has been changed.
-            x.OnPropertyChanged("Item");
+            region.OnPropertyChanged("Item");
 
-            x.OnItemPropertyChanged(e);
+            region.OnItemPropertyChanged(e);
         }
 
         private void OnItemPropertyChanged(DependencyPropertyChangedEventArgs e)
@@ -109,10 +109,10 @@ namespace UISketch.Items
         {
             // Copied to a local so a handler removed on another thread between the null check and
             // the call cannot leave a null delegate.
-            var temp = m_PropertyChanged;
+            var handler = m_PropertyChanged;
 
-            if (temp != null)
-                temp(this, new PropertyChangedEventArgs(propName));
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(propName));
         }
 
         /// <summary>

@@ -424,9 +424,7 @@ namespace UISketch.Items
 		{
 			get
 			{
-				var res=GetValue(s_TextAlignment) as TextAlignment?;
-				if (!res.HasValue) return TextAlignment.Center;
-				return res.GetValueOrDefault();
+				return GetValue(s_TextAlignment) as TextAlignment? ?? TextAlignment.Center;
 			}
 			set
 			{
@@ -599,17 +597,17 @@ namespace UISketch.Items
 		/// </summary>
 		private static void OnChangeBackgroundColor(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			var newProperties = d as Properties;
-			if (newProperties == null) return;
+			var properties = d as Properties;
+			if (properties == null) return;
 
-			newProperties.OnPropertyChanged("BackgroundColor");
+			properties.OnPropertyChanged("BackgroundColor");
 		}
 		private static void OnChangeForegroundColor(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			var newProperties = d as Properties;
-			if (newProperties == null) return;
+			var properties = d as Properties;
+			if (properties == null) return;
 
-			newProperties.OnPropertyChanged("ForegroundColor");
+			properties.OnPropertyChanged("ForegroundColor");
 		}
 
 		/// <summary>
@@ -656,7 +654,7 @@ namespace UISketch.Items
 					foreach (var item in extraText.ExtraText)
 					{
 						yield return new TextItem(item, index,
-						                          ((index == extraText.SelectedItem)));
+						                          index == extraText.SelectedItem);
 						index++;
 					}
 				}

@@ -61,19 +61,19 @@ namespace UISketch.Items
 					res = new UISketch.Items.Realistic.Image();
 					break;
 				default:
-					res = m_MoreItemFactory.PanelForItem(item);
+					res = m_FallbackFactory.PanelForItem(item);
 					break;
 			}
-			var rItem = res as IItemRepresentation;
-			if (rItem != null)
+			var representation = res as IItemRepresentation;
+			if (representation != null)
 			{
-				rItem.RepresentedItem = item;
+				representation.RepresentedItem = item;
 			}
 
 			return res;
 		}
 
-		private readonly IItemUiFactory m_MoreItemFactory = new SketchItemFactory();
+		private readonly IItemUiFactory m_FallbackFactory = new SketchItemFactory();
 		/// <summary>
 		/// Type lists and groups come from the fallback factory, so the realistic style covers the
 		/// same set of items.
@@ -82,14 +82,14 @@ namespace UISketch.Items
 		{
 			get
 			{
-				return m_MoreItemFactory.SupportedTypes;
+				return m_FallbackFactory.SupportedTypes;
 			}
 		}
 		public IEnumerable<IItemGroup> Groups
 		{
 			get
 			{
-				return m_MoreItemFactory.Groups;
+				return m_FallbackFactory.Groups;
 			}
 		}
 	}

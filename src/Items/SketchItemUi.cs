@@ -147,8 +147,7 @@ namespace UISketch.Items {
 
         foreach( ISnapLine snapLine in RepresentedItem.SnapLines )
         {
-          Point origin = snapLine.Origin;
-          Point newOrigin = new Point(origin.X + offset.X, snapLine.Origin.Y + offset.Y);
+          Point newOrigin = new Point(snapLine.Origin.X + offset.X, snapLine.Origin.Y + offset.Y);
           // Orientations other than horizontal and vertical are dropped.
           switch( snapLine.Orientation )
           {
@@ -360,7 +359,7 @@ namespace UISketch.Items {
         get { throw new System.NotSupportedException(); }
       }
 
-      public ISketchItem AddItem(string Type, Point position)
+      public ISketchItem AddItem(string itemType, Point position)
       {
         throw new System.NotSupportedException();
       }

@@ -33,24 +33,22 @@ namespace UISketch.Items {
             // When the total desired width is 0, every child gets a width of 0.
             double scaleFactor = totalX > 0.0 ? finalSize.Width/totalX : 0.0;
 
-            {
-                double currentX = 0.0;
-                foreach(UIElement child in Children) {
-                    var desiredSize = child.DesiredSize;
-                    desiredSize.Height = finalSize.Height;
-                    double targetThisX = desiredSize.Width * scaleFactor;
-                    if(targetThisX < 0.0)
-                        targetThisX = 0;
-                    // Left edges are floored from a running unrounded total, so rounding never
-                    // accumulates. Example: widths 33.3 each give left edges 0, 33 and 66, and
-                    // widths of 33 each.
-                    desiredSize.Width = System.Math.Floor(currentX + targetThisX - System.Math.Floor(currentX));
-                    child.Arrange(new Rect(new Point(System.Math.Floor(currentX), 0.0), desiredSize));
-                    currentX += targetThisX;
-                }
-
-                return finalSize;
+            double currentX = 0.0;
+            foreach(UIElement child in Children) {
+                var desiredSize = child.DesiredSize;
+                desiredSize.Height = finalSize.Height;
+                double targetThisX = desiredSize.Width * scaleFactor;
+                if(targetThisX < 0.0)
+                    targetThisX = 0;
+                // Left edges are floored from a running unrounded total, so rounding never
+                // accumulates. Example: widths 33.3 each give left edges 0, 33 and 66, and
+                // widths of 33 each.
+                desiredSize.Width = System.Math.Floor(currentX + targetThisX - System.Math.Floor(currentX));
+                child.Arrange(new Rect(new Point(System.Math.Floor(currentX), 0.0), desiredSize));
+                currentX += targetThisX;
             }
+
+            return finalSize;
         }
     }
 }

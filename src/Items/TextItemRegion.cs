@@ -11,15 +11,15 @@ namespace UISketch.Items
     {
         public static readonly DependencyProperty ItemProperty =
             DependencyProperty.Register("Item", typeof(IItemRepresentation), typeof(TextItemRegion),
-                                        new PropertyMetadata((IItemRepresentation)null, OnItemChanged));
+                                        new PropertyMetadata(null, OnItemChanged));
 
         private static void OnItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            TextItemRegion x = d as TextItemRegion;
-            if (x == null)
+            TextItemRegion region = d as TextItemRegion;
+            if (region == null)
                 return;
 
-            x.OnItemPropertyChanged(e);
+            region.OnItemPropertyChanged(e);
         }
 
         private void OnItemPropertyChanged(DependencyPropertyChangedEventArgs e)
