@@ -85,10 +85,9 @@ namespace UISketch
 		/// </summary>
 		private void ClickPreview(object sender, MouseButtonEventArgs e)
 		{
-			PagePreview p;
 			// The preview may arrive as the event source or as the sender, depending on where the
 			// handler is attached.
-			p = e.Source as PagePreview;
+			PagePreview p = e.Source as PagePreview;
 			if (p == null)
 			{
 				p = sender as PagePreview;

@@ -126,8 +126,7 @@ namespace UISketch
 		/// </summary>
 		private void ClickPreview(object sender, MouseButtonEventArgs e)
 		{
-			PagePreview p;
-			p = e.Source as PagePreview;
+			PagePreview p = e.Source as PagePreview;
 			if (p == null)
 			{
 				p = sender as PagePreview;
@@ -227,8 +226,7 @@ namespace UISketch
 			if (page == m_ThisPage.Page)
 			{
 				Point topLeft = m_ThisPage.TranslatePoint(new Point(0, 0), this);
-				Rect result = new Rect(topLeft, new Size(m_ThisPage.ActualWidth, m_ThisPage.ActualHeight));
-				return result;
+				return new Rect(topLeft, new Size(m_ThisPage.ActualWidth, m_ThisPage.ActualHeight));
 			}
 			foreach (FrameworkElement child in m_ChildPages.Children)
 			{
@@ -239,8 +237,7 @@ namespace UISketch
 					if (!Rect.Equals(childRect, Rect.Empty))
 					{
 						Point topLeft = childView.Representation.TranslatePoint(childRect.TopLeft, this);
-						Rect result = new Rect(topLeft, childRect.Size);
-						return result;
+						return new Rect(topLeft, childRect.Size);
 					}
 				}
 			}

@@ -70,13 +70,13 @@ namespace UISketch
 			sketchItem.Width = item.Width;
 			sketchItem.Height = item.Height;
 			if (item.Items == null) return;
-			UISketch.Items.IItemRepresentation ir = sketchItem as UISketch.Items.IItemRepresentation;
-			if (ir == null) return;
+			UISketch.Items.IItemRepresentation representation = sketchItem as UISketch.Items.IItemRepresentation;
+			if (representation == null) return;
 
-			if (ir.ContainerRegion == null) return;
+			if (representation.ContainerRegion == null) return;
 			foreach (ISketchItem containedItem in item.Items)
 			{
-				AddVisualForItem(containedItem, ir.ContainerRegion);
+				AddVisualForItem(containedItem, representation.ContainerRegion);
 			}
 		}
 

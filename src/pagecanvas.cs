@@ -1453,8 +1453,7 @@ namespace UISketch {
             // leave the pre-move position in the model.
             container.MoveItem(item, false);
 
-            Point pos = newContainerPos;
-            ModelHelper.SetPosition(item, pos);
+            ModelHelper.SetPosition(item, newContainerPos);
 
             if (parentCanvas != null) {
                 parentCanvas.Children.Remove(rep.Representation);
@@ -1928,8 +1927,7 @@ namespace UISketch {
             if (snapLine.Orientation == SnapOrientation.Horizontal) {
                 // Position is a single coordinate, so it is converted as a point on the matching
                 // axis and only that component is kept.
-                Point updatedOrigin = ConvertPoint(rep, new Point(0, snapLine.Position));
-                return new HorizontalSnapLine(updatedOrigin.Y, transOrigin, snapLine.Edges);
+                return new HorizontalSnapLine(ConvertPoint(rep, new Point(0, snapLine.Position)).Y, transOrigin, snapLine.Edges);
             } else if (snapLine.Orientation == SnapOrientation.Vertical) {
                 return new VerticalSnapLine(ConvertPoint(rep, new Point(snapLine.Position, 0)).X, transOrigin, snapLine.Edges);
             } else {
@@ -2262,7 +2260,7 @@ namespace UISketch {
             IChange insertionChange = currentPage.BeginChange();
 
             try {
-                ISketchItem parent = e.TemplateItem;
+                ISketchItem template = e.TemplateItem;
 
                 // Work out the top-left corner of the editor box
                 Point editorPos = m_ItemFinder.TranslatePoint(new Point(0, 0), m_ItemCanvas);
@@ -2279,11 +2277,11 @@ namespace UISketch {
                 editorPos.Y = Math.Floor(editorPos.Y);
 
                 // Create a new item
-                ISketchItem newItem = parent.CopyToContainer(currentPage);
+                ISketchItem newItem = template.CopyToContainer(currentPage);
 
                 currentPage.SetPositionOfItem(newItem, editorPos);
 
-                newItem.Text = parent.Text;
+                newItem.Text = template.Text;
                 newItem.Width = e.SuggestedSize.Width;
                 newItem.Height = e.SuggestedSize.Height;
 

@@ -175,7 +175,7 @@ namespace UISketch.ItemManipulation
     
     public static float[] HSVFromColor(Color c)
       {
-      return HSVFromColor(((float)c.R) / 255f, ((float)c.G) / 255f, ((float)c.B) / 255f);
+      return HSVFromColor(c.R / 255f, c.G / 255f, c.B / 255f);
       }
 
     /// <summary>
@@ -186,11 +186,10 @@ namespace UISketch.ItemManipulation
       {
       // The modulo maps 360 back to sector 0, so the last gradient stop is red again.
       int hi = (int)Math.Abs(Math.Floor(h / 60f)) % 6;
-      float f = ((float)Math.Abs(h / 60f));
+      float f = Math.Abs(h / 60f);
       float[] rgb = new float[3];
-      float V = v;
 
-      float chroma = V * s;
+      float chroma = v * s;
       float X = chroma * (1 - Math.Abs(f % 2 - 1));
       switch ( hi )
         {
@@ -214,7 +213,7 @@ namespace UISketch.ItemManipulation
           break;
         }
 
-      float m = V - chroma;
+      float m = v - chroma;
       rgb = new float[] { rgb[0] + m, rgb[1] + m, rgb[2] + m };
       
       // Channels are truncated, not rounded, on the way to bytes.

@@ -19,9 +19,7 @@ namespace UISketch.ItemManipulation
 			{
 				// The stored value is read as a nullable, so anything that is not a
 				// HorizontalAlignment reads as Left.
-				var v = GetValue(ValueProperty) as HorizontalAlignment?;
-				if( !v.HasValue ) return HorizontalAlignment.Left;
-				return v.GetValueOrDefault();
+				return GetValue(ValueProperty) as HorizontalAlignment? ?? HorizontalAlignment.Left;
 			}
 			set
 			{

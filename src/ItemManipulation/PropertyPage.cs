@@ -24,30 +24,30 @@ namespace UISketch.ItemManipulation
             // meanwhile, retrying otherwise.
             add
             {
-                PropertyChangedEventHandler handler2;
+                PropertyChangedEventHandler snapshot;
                 PropertyChangedEventHandler propertyChanged = this.m_PropertyChanged;
                 do
                 {
-                    handler2 = propertyChanged;
-                    PropertyChangedEventHandler handler3 = (PropertyChangedEventHandler)System.Delegate.Combine( handler2, value );
+                    snapshot = propertyChanged;
                     // CompareExchange returns the value it found; if that is not the snapshot the
                     // combine started from, the loop repeats with the newer list.
-                    propertyChanged = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>( ref this.m_PropertyChanged, handler3, handler2 );
+                    propertyChanged = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(
+                        ref this.m_PropertyChanged, (PropertyChangedEventHandler)System.Delegate.Combine( snapshot, value ), snapshot );
                 }
-                while ( ( propertyChanged != handler2 ) );
+                while ( propertyChanged != snapshot );
             }
             // Same compare-and-swap loop as add, so a concurrent add is not lost.
             remove
             {
-                PropertyChangedEventHandler handler2;
+                PropertyChangedEventHandler snapshot;
                 PropertyChangedEventHandler propertyChanged = this.m_PropertyChanged;
                 do
                 {
-                    handler2 = propertyChanged;
-                    PropertyChangedEventHandler handler3 = (PropertyChangedEventHandler)System.Delegate.Remove( handler2, value );
-                    propertyChanged = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>( ref this.m_PropertyChanged, handler3, handler2 );
+                    snapshot = propertyChanged;
+                    propertyChanged = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(
+                        ref this.m_PropertyChanged, (PropertyChangedEventHandler)System.Delegate.Remove( snapshot, value ), snapshot );
                 }
-                while ( ( propertyChanged != handler2 ) );
+                while ( propertyChanged != snapshot );
             }
         }
 

@@ -23,7 +23,7 @@ namespace UISketch.ItemManipulation
             DependencyProperty.Register( "SelectedItem", typeof( IItemRepresentation ), typeof( SelectedItemHighlight ), new PropertyMetadata( null, SelectedItemChanged ) );
         #endregion // dependency properties
 
-        #region temp
+        #region Selected item
 
         public IItemRepresentation SelectedItem
         {

@@ -92,8 +92,7 @@ namespace UISketch.ItemManipulation
                 // The drag shows a fresh panel from the factory instead of moving the palette's
                 // own item. The cast throws if the factory returns a panel that is not an
                 // IItemRepresentation.
-                IItemRepresentation rep = (IItemRepresentation)Factory.PanelForItem(m_DragItem.RepresentedItem);
-                m_DragRepresentation = rep;
+                m_DragRepresentation = (IItemRepresentation)Factory.PanelForItem(m_DragItem.RepresentedItem);
                 m_DragRepCanvas.Children.Add(m_DragRepresentation.Representation);
                 m_DragRepresentation.Representation.PreviewDragOver += DragRepMouseMove;
                 PositionDragRepresentation(Mouse.GetPosition(m_DragRepCanvas));
@@ -233,7 +232,7 @@ namespace UISketch.ItemManipulation
                 return 0;
             }
 
-            public ISketchItem AddItem(string Type, Point position)
+            public ISketchItem AddItem(string itemType, Point position)
             {
                 throw new NotImplementedException();
             }

@@ -175,12 +175,9 @@ namespace UISketch.ItemManipulation
         {
             get
             {
-                object v = GetValue(OrientationProperty);
                 // A value that is not a PropertiesOrientation reads as Above, the registered
                 // default.
-                PropertiesOrientation? o = v as PropertiesOrientation?;
-                if (o == null) return PropertiesOrientation.Above;
-                return o.GetValueOrDefault();
+                return GetValue(OrientationProperty) as PropertiesOrientation? ?? PropertiesOrientation.Above;
             }
             set
             {

@@ -35,7 +35,7 @@ namespace UISketch.Util
             try
             {
                 // Data object to hold the clipboard data.
-                DataObject ClipboardData = new DataObject();
+                DataObject clipboardData = new DataObject();
 
                 // Create an ISketchDocument to store the data so we can store to custom format.
                 ISketchDocument newDocument = new UISketch.Model.Basic.SketchDocument();
@@ -76,7 +76,7 @@ namespace UISketch.Util
                     // the written data, so the reader must cope with trailing unused bytes.
                     SerialFactory.DefaultSerializer.Write(memory, newDocument);
                     memory.Close();
-                    ClipboardData.SetData(itemFormat, memory.GetBuffer());
+                    clipboardData.SetData(c_ItemFormat, memory.GetBuffer());
                 }
 
                 // If the preview factory was set, render a preview.
@@ -114,11 +114,11 @@ namespace UISketch.Util
                     // Only the display is rendered, at 96 DPI, so one bitmap pixel equals one
                     // device-independent unit.
                     bmp.Render(display);
-                    ClipboardData.SetImage(bmp);
+                    clipboardData.SetImage(bmp);
                 }
 
                 // Finally, set the drag/drop data to the clipboard
-                Clipboard.SetDataObject(ClipboardData);
+                Clipboard.SetDataObject(clipboardData);
             }
             catch (System.Runtime.InteropServices.COMException)
             {
@@ -139,17 +139,17 @@ namespace UISketch.Util
             {
                 // Nothing in this method checks for null or empty data. Missing formats end in a
                 // null return.
-                IDataObject ClipboardData = Clipboard.GetDataObject();
+                IDataObject clipboardData = Clipboard.GetDataObject();
 
-                if (ClipboardData == null)
+                if (clipboardData == null)
                     return null;
 
                 // Check for our custom format first
                 // This must match the format stored when copying items to the clipboard.
-                if (ClipboardData.GetDataPresent(itemFormat))
+                if (clipboardData.GetDataPresent(c_ItemFormat))
                 {
                     // Get raw data
-                    byte[] data = ClipboardData.GetData(itemFormat) as byte[];
+                    byte[] data = clipboardData.GetData(c_ItemFormat) as byte[];
                     if (data != null)
                     {
                         ISketchDocument importDocument;
@@ -176,18 +176,18 @@ namespace UISketch.Util
 
                 ISketchDocument newDocument = new UISketch.Model.Basic.SketchDocument();
 
-                var page2 = newDocument.AddPage();
+                var imagePage = newDocument.AddPage();
 
-                var data2 = ImageFromClipboard();
-                if (data2 != null)
+                var image = ImageFromClipboard();
+                if (image != null)
                 {
                     // A pasted image becomes a single "Image" item at the origin, sized in pixels.
-                    ISketchItem item = page2.AddItem("Image", new Point(0, 0));
+                    ISketchItem item = imagePage.AddItem("Image", new Point(0, 0));
                     var props = new UISketch.Model.Basic.ImageProperties();
-                    props.ImageSource = data2;
+                    props.ImageSource = image;
                     item.ExtendedProperties.ImageProperties = props;
-                    item.Width = data2.PixelWidth;
-                    item.Height = data2.PixelHeight;
+                    item.Width = image.PixelWidth;
+                    item.Height = image.PixelHeight;
 
                     return new ISketchItem[] { item };
                 }
@@ -216,16 +216,16 @@ namespace UISketch.Util
             mem.Close();
             // Decode it again because we found some problems with the clipboard image not storing properties properly
             // (mostly the DPI).
-            MemoryStream mem2 = new MemoryStream(mem.GetBuffer());
-            // BitmapCacheOption.Default may decode lazily. mem2 is not disposed, so it stays
-            // readable behind the returned frame.
-            BitmapDecoder decoder = new BmpBitmapDecoder(mem2, BitmapCreateOptions.None, BitmapCacheOption.Default);
+            MemoryStream decodeStream = new MemoryStream(mem.GetBuffer());
+            // BitmapCacheOption.Default may decode lazily. decodeStream is not disposed, so it
+            // stays readable behind the returned frame.
+            BitmapDecoder decoder = new BmpBitmapDecoder(decodeStream, BitmapCreateOptions.None, BitmapCacheOption.Default);
             return decoder.Frames[0];
         }
 
         /// <summary>
         /// Clipboard-storage format for a collection of sketch items.
         /// </summary>
-        const string itemFormat = "com.red-gate.SketchData";
+        const string c_ItemFormat = "com.red-gate.SketchData";
     }
 }

@@ -41,17 +41,17 @@ namespace UISketch.Util
                     bool found = false;
                     // Only ancestors are checked, starting from the container. An item never drops
                     // itself just because its own identifier is in the map.
-                    ISketchItem itemthingy = item.Container as ISketchItem;
-                    while (itemthingy != null)
+                    ISketchItem ancestor = item.Container as ISketchItem;
+                    while (ancestor != null)
                     {
-                        if (idMap.ContainsKey(itemthingy.Identifier))
+                        if (idMap.ContainsKey(ancestor.Identifier))
                         {
                             found = true;
                             break;
                         }
                         // The walk upward stops at the first container that is not an ISketchItem,
                         // such as a page.
-                        itemthingy = itemthingy.Container as ISketchItem;
+                        ancestor = ancestor.Container as ISketchItem;
                     }
                     // If not found, this item is in the list of toplevel items.
                     if (!found)

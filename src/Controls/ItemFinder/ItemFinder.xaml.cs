@@ -135,8 +135,8 @@ namespace UISketch.Controls.ItemFinder
             if (localFactory == null){ return;}
             // Clearing the text closes the finder, with the list left empty.
             if (string.IsNullOrEmpty(text)) { OnFinished(); return; }
-            List<string> find = new List<string>();
-            List<string> find2 = new List<string>();
+            List<string> prefixMatches = new List<string>();
+            List<string> containedMatches = new List<string>();
 
             // Names that start with the text go in the first group and names that only contain it
             // go in the second, so prefix matches are listed first.
@@ -144,11 +144,11 @@ namespace UISketch.Controls.ItemFinder
             {
                 if (item.ToLowerInvariant().StartsWith(text))
                 {
-                    find.Add(item);
+                    prefixMatches.Add(item);
                 }
                 else if (item.ToLowerInvariant().Contains(text))
                 {
-                    find2.Add(item);
+                    containedMatches.Add(item);
                 }
             }
 
@@ -156,25 +156,25 @@ namespace UISketch.Controls.ItemFinder
             {
                 foreach (ISketchTemplateItem item in TemplateManager.ExactMatches(text))
                 {
-                    find.Add("_template_" + item.Identifier);
+                    prefixMatches.Add("_template_" + item.Identifier);
                 }
 
                 foreach (ISketchTemplateItem item in TemplateManager.PartialMatches(text))
                 {
-                    find2.Add("_template_" + item.Identifier);
+                    containedMatches.Add("_template_" + item.Identifier);
                 }
             }
 
             // sort the items: the shortest prefix match is the closest, and comes first
-            find.Sort((a,b) => a.Length.CompareTo(b.Length));
-            find2.Sort((a, b) => a.ToLowerInvariant().IndexOf(text).CompareTo(b.ToLowerInvariant().IndexOf(text)));
+            prefixMatches.Sort((a,b) => a.Length.CompareTo(b.Length));
+            containedMatches.Sort((a, b) => a.ToLowerInvariant().IndexOf(text).CompareTo(b.ToLowerInvariant().IndexOf(text)));
 
             // copy them across
-            foreach (string item in find)
+            foreach (string item in prefixMatches)
             {
                 PossibleTypes.Add(item);
             }
-            foreach (string item in find2)
+            foreach (string item in containedMatches)
             {
                 PossibleTypes.Add(item);
             }

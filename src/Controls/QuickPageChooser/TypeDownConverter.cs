@@ -23,7 +23,7 @@ namespace UISketch.Controls.QuickPageChooser
         return pages;
 
       List<ISketchPage> startsWith = new List<ISketchPage>();
-      List<ISketchPage> endsWith = new List<ISketchPage>();
+      List<ISketchPage> contains = new List<ISketchPage>();
       // Matching ignores case, but the sort below uses the culture-aware, case-sensitive CompareTo
       // on the raw names.
       text = text.ToLowerInvariant();
@@ -32,15 +32,15 @@ namespace UISketch.Controls.QuickPageChooser
         if (page.Name.ToLowerInvariant().StartsWith(text))
           startsWith.Add(page);
         else if (page.Name.ToLowerInvariant().Contains(text))
-          endsWith.Add(page);
+          contains.Add(page);
         }
 
       startsWith.Sort((a, b) => a.Name.CompareTo(b.Name));
-      endsWith.Sort((a, b) => a.Name.CompareTo(b.Name));
+      contains.Sort((a, b) => a.Name.CompareTo(b.Name));
 
       List<ISketchPage> sorted = new List<ISketchPage>();
       sorted.AddRange(startsWith);
-      sorted.AddRange(endsWith);
+      sorted.AddRange(contains);
 
       return sorted;
       }

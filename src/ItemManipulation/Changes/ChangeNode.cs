@@ -38,8 +38,7 @@ namespace UISketch.ItemManipulation.Changes
       // Falls back to Guid.Empty if the stored value is not a Guid.
       get
         {
-        Guid? change = GetValue(ChangeGuidProperty) as Guid?;
-        return change.HasValue ? change.Value : Guid.Empty;
+        return GetValue(ChangeGuidProperty) as Guid? ?? Guid.Empty;
         }
 
       set { SetValue(ChangeGuidProperty, value); }
@@ -49,8 +48,7 @@ namespace UISketch.ItemManipulation.Changes
       {
       get
         {
-        ChangeStatus? status = GetValue(ChangeStatusProperty) as ChangeStatus?;
-        return status.HasValue ? status.Value : ChangeStatus.Inactive;
+        return GetValue(ChangeStatusProperty) as ChangeStatus? ?? ChangeStatus.Inactive;
         }
 
       set { SetValue(ChangeStatusProperty, value); }

@@ -117,18 +117,18 @@ namespace UISketch.ItemManipulation.Changes
     private void Populate(IChangeTree tree, Guid node, ChangeNode parent)
       {
       // Create node
-      ChangeNode node_node = parent;
+      ChangeNode changeNode = parent;
       if (NodeIsMilestone(tree, node))
         {
-        node_node = new ChangeNode();
-        node_node.ChangeGuid = node;
-        node_node.ParentNode = parent;
-        node_node.ClipToBounds = false;
+        changeNode = new ChangeNode();
+        changeNode.ChangeGuid = node;
+        changeNode.ParentNode = parent;
+        changeNode.ClipToBounds = false;
 
         if (Status != null)
-          node_node.ChangeStatus = Status.StatusForChange(node);
+          changeNode.ChangeStatus = Status.StatusForChange(node);
 
-        Children.Add(node_node);
+        Children.Add(changeNode);
 
         Line line;
         if (parent != null)
@@ -139,7 +139,7 @@ namespace UISketch.ItemManipulation.Changes
           Children.Add(line);
           }
 
-        m_Nodes[node] = node_node;
+        m_Nodes[node] = changeNode;
 
         // Add node to known children for the parent
         Guid parentChange = (parent == null ? Guid.Empty : parent.ChangeGuid);
@@ -147,12 +147,12 @@ namespace UISketch.ItemManipulation.Changes
         if (!m_NodeChildren.TryGetValue(parentChange, out parentChildren))
           m_NodeChildren[parentChange] = parentChildren = new List<ChangeNode>();
 
-        parentChildren.Add(node_node);
+        parentChildren.Add(changeNode);
         }
 
       // Populate children
       foreach (Guid child in tree.FollowingChanges(node))
-        Populate(tree, child, node_node);
+        Populate(tree, child, changeNode);
 
       InvalidateMeasure();
       }
