@@ -192,13 +192,13 @@ namespace UISketch.Changes
 			switch (m_Action)
 			{
 				case NotifyCollectionChangedAction.Add:
-					int index1 = m_NewStartingIndex;
+					int insertIndex = m_NewStartingIndex;
 					foreach (Object o in m_NewItems)
 					{
 						// Items are inserted one after another from the starting index, so their
 						// order is kept.
-						collection.Insert(index1, o);
-						index1++;
+						collection.Insert(insertIndex, o);
+						insertIndex++;
 					}
 					break;
 				case NotifyCollectionChangedAction.Move:
@@ -218,18 +218,18 @@ namespace UISketch.Changes
 					}
 					break;
 				case NotifyCollectionChangedAction.Remove:
-					int index2 = m_OldStartingIndex;
+					int removeIndex = m_OldStartingIndex;
 					// Each removal shifts the later items down, so every item is removed at the
 					// starting index.
 					for (int i = 0; i < m_OldItems.Count; ++i)
-						collection.RemoveAt(index2);
+						collection.RemoveAt(removeIndex);
 					break;
 				case NotifyCollectionChangedAction.Replace:
-					int index3 = m_OldStartingIndex;
+					int replaceIndex = m_OldStartingIndex;
 					foreach (Object o in m_NewItems)
 					{
-						collection[index3] = o;
-						index3++;
+						collection[replaceIndex] = o;
+						replaceIndex++;
 					}
 					break;
 				case NotifyCollectionChangedAction.Reset:
@@ -258,11 +258,11 @@ namespace UISketch.Changes
 			switch (m_Action)
 			{
 				case NotifyCollectionChangedAction.Remove:
-					int index1 = m_OldStartingIndex;
+					int insertIndex = m_OldStartingIndex;
 					foreach (Object o in m_OldItems)
 					{
-						collection.Insert(index1, o);
-						index1++;
+						collection.Insert(insertIndex, o);
+						insertIndex++;
 					}
 					break;
 				case NotifyCollectionChangedAction.Move:
@@ -282,18 +282,18 @@ namespace UISketch.Changes
 					}
 					break;
 				case NotifyCollectionChangedAction.Add:
-					int index2 = m_NewStartingIndex;
+					int removeIndex = m_NewStartingIndex;
 					// Undoing an Add removes at the starting index, the same pattern Perform uses
 					// for Remove.
 					for (int i = 0; i < m_NewItems.Count; ++i)
-						collection.RemoveAt(index2);
+						collection.RemoveAt(removeIndex);
 					break;
 				case NotifyCollectionChangedAction.Replace:
-					int index3 = m_OldStartingIndex;
+					int replaceIndex = m_OldStartingIndex;
 					foreach (Object o in m_OldItems)
 					{
-						collection[index3] = o;
-						index3++;
+						collection[replaceIndex] = o;
+						replaceIndex++;
 					}
 					break;
 				case NotifyCollectionChangedAction.Reset:

@@ -33,26 +33,26 @@ namespace UISketch.Model.Basic
 			add
 			{
 				PropertyChangedEventHandler h = this.handler;
-				PropertyChangedEventHandler newValue;
+				PropertyChangedEventHandler snapshot;
 				do
 				{
-					newValue = h;
+					snapshot = h;
 					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(
-						ref this.handler, (PropertyChangedEventHandler)Delegate.Combine( newValue, value ), newValue );
+						ref this.handler, (PropertyChangedEventHandler)Delegate.Combine( snapshot, value ), snapshot );
 				}
-				while ( h != newValue );
+				while ( h != snapshot );
 			}
 			remove
 			{
 				PropertyChangedEventHandler h = this.handler;
-				PropertyChangedEventHandler newValue;
+				PropertyChangedEventHandler snapshot;
 				do
 				{
-					newValue = h;
+					snapshot = h;
 					h = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(
-						ref this.handler, (PropertyChangedEventHandler)Delegate.Remove( newValue, value ), newValue );
+						ref this.handler, (PropertyChangedEventHandler)Delegate.Remove( snapshot, value ), snapshot );
 				}
-				while ( h != newValue );
+				while ( h != snapshot );
 			}
 		}
 
